@@ -1,0 +1,87 @@
+using System;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using ElneTro.Services;
+using ElneTro.Views;
+using Plugin.FirebasePushNotification;
+using Xamarin.Essentials;
+using Plugin.Connectivity;
+
+namespace ElneTro
+{
+    public partial class App : Application
+    {
+        //used for url deeplink incase we need to do async nonsense
+        public static string OpenedURL { get; set; }
+
+        /// <summary>
+        /// Obnovel main google API Key
+        /// </summary>
+        public const string GoogleApiKey = "YOUR_GOOGLE_API_KEY";
+
+        /// <summary>
+        /// Main website url. Do not change this.
+        /// </summary>
+        public const string MenuBaseUrl = "https://menu.restaurant.example/";
+
+        /// <summary>
+        /// Main website url. Do not change this.
+        /// </summary>
+        public const string OrderBaseUrl = "https://order.restaurant.example/";
+
+        /// <summary>
+        /// The url used for the API
+        /// </summary>
+        public const string OIDUrl = "https://api.restaurant.example/locations/96DUR";
+
+        /// <summary>
+        /// This is the resolve for a class that allows any platform to work
+        /// </summary>
+        public App ()
+        {
+            InitializeComponent();
+
+            // Both stores are registered before MainPage is built, because the AppShell
+            // constructor starts LoadData, which resolves the remote store through
+            // DependencyService.
+            DependencyService.Register<RemoteDataStore>();
+            DependencyService.Register<RemotePromosDataStore>();
+
+            MainPage = new AppShell();
+        }
+
+        /// <summary>
+        /// Do nothing
+        /// </summary>
+        protected override void OnStart ()
+        {
+        }
+
+        /// <summary>
+        /// Do nothing
+        /// </summary>
+        protected override void OnSleep ()
+        {
+        }
+
+        /// <summary>
+        /// if the user launches from a background state, reattempt a data load
+        /// </summary>
+        protected override void OnResume ()
+        {
+            // This assumes MainPage is still the AppShell set in the constructor.
+            var shell = (AppShell)this.MainPage;
+            shell.LoadData();
+        }
+
+        /// <summary>
+        /// Strips off the extraneous junk and goes to OrderPage
+        /// </summary>
+        /// <param name="url"></param>
+        public void DisplayTheUrl (string url)
+        {
+            url = url.Replace("restaurant://", "");
+            Shell.Current.GoToAsync("//OrderPage?LoadedURL=" + url);
+        }
+    }
+}

@@ -1,0 +1,30 @@
+using Xamarin.Essentials;
+using Xamarin.Forms;
+
+namespace ElneTro.ViewModels
+{
+    public class AccountViewModel : BaseViewModel
+    {
+        public bool IsHiringEnabled
+        {
+            get
+            {
+                // Blocks on the fetch via Result each time the property is read; true if any
+                // location enables hiring.
+                var rj = RemoteDataStore.GetAsync(true);
+
+                foreach (var j in rj.Result)
+                {
+                    if (j.IsHiringEnabled)
+                        return true;
+                }
+                return false;
+            }
+        }
+
+        public AccountViewModel()
+        {
+            Title = "Account";
+        }
+    }
+}
