@@ -32,7 +32,27 @@ namespace ElneTro
         /// <summary>
         /// The url used for the API
         /// </summary>
-        public const string OIDUrl = "https://api.restaurant.example/locations/96DUR";
+        public static string OIDUrl { get; set; } = "https://api.restaurant.example/locations/96DUR";
+
+        /// <summary>
+        /// The backend that takes the token reports and answers the validity check
+        /// </summary>
+        public static string BackendUrl { get; set; } = "https://backend.example";
+
+        /// <summary>
+        /// The geo-IP service that gives the position of the device's IP address
+        /// </summary>
+        public static string GeoIpUrl { get; set; } = "https://json.geoiplookup.io/";
+
+        /// <summary>
+        /// The url of the group's deals
+        /// </summary>
+        public static string PromosUrl { get; set; } = "https://api.restaurant.example/promos/96DUR";
+
+        /// <summary>
+        /// The Google Places API, used by the map's city search
+        /// </summary>
+        public static string PlacesUrl { get; set; } = "https://maps.googleapis.com/maps/api/place/";
 
         /// <summary>
         /// This is the resolve for a class that allows any platform to work

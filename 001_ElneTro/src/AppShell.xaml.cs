@@ -229,7 +229,7 @@ namespace ElneTro
                 string token3 = Convert.ToBase64String(time.Concat(key).ToArray());
 
                 using (var httpClient = new System.Net.Http.HttpClient(new ModernHttpClient.NativeMessageHandler())) {
-                    httpClient.BaseAddress = new Uri("https://backend.example");
+                    httpClient.BaseAddress = new Uri(App.BackendUrl);
                     httpClient.DefaultRequestHeaders.Accept.Clear();
                     httpClient.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token3);
                     httpClient.DefaultRequestHeaders.Accept.Add(new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue("application/json"));
@@ -341,7 +341,7 @@ namespace ElneTro
                 }
 
                 // The IP-based position is kept as a fallback for GetLocation and SetAskLocation.
-                var geoip = await HttpGetGeoJson("https://json.geoiplookup.io/");
+                var geoip = await HttpGetGeoJson(App.GeoIpUrl);
 
                 if(geoip != null)
                 {
@@ -367,7 +367,7 @@ namespace ElneTro
 
                 // The app shuts down only when the endpoint body is exactly "false\n". Any error
                 // or other body continues.
-                if(await HttpGetKillSwitch("https://backend.example/app/isValid"))
+                if(await HttpGetKillSwitch(App.BackendUrl + "/app/isValid"))
                 {
                     // user will close when this is pushed
                     await Shell.Current.DisplayAlert("A fatal error has occured", "Please contact support@backend.example for further information.\n\nThank you.", "OK");
@@ -523,13 +523,14 @@ namespace ElneTro
                 var menuUrl = App.MenuBaseUrl + shortURL;
                 var orderUrl = App.OrderBaseUrl + shortURL;
 
-                // When OrgUrl is empty, both URLs are overwritten and broadcast. The checks below
-                // only fill whichever URL is still empty.
+                // When OrgUrl is empty, both URLs are overwritten and broadcast and OrgUrl keeps the
+                // group's short URL. The checks below only fill whichever URL is still empty.
                 if (Settings.OrgUrl == "") {
                     MessagingCenter.Send(orderUrl, "ChangeOrderUrl");
                     Settings.MenuUrl = menuUrl;
                     MessagingCenter.Send(menuUrl, "ChangeMenuUrl");
                     Settings.OrderUrl = orderUrl;
+                    Settings.OrgUrl = shortURL;
                 }
 
                 if (Settings.MenuUrl == "") {

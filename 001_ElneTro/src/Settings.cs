@@ -287,7 +287,7 @@ namespace ElneTro
         /// </summary>
         public static void ClearEverything()
         {
-            AppSettings.Remove("UserName");
+            AppSettings.Remove("Name");
             AppSettings.Remove("Email");
             AppSettings.Remove("Phone");
             AppSettings.Remove("OrderUrl");

@@ -1,5 +1,4 @@
 using Acr.UserDialogs;
-using ElneTro.Helpers;
 using ElneTro.Models;
 using Plugin.FirebasePushNotification;
 using Plugin.StoreReview;
@@ -188,13 +187,13 @@ namespace ElneTro.ViewModels
                         highlight = false;
 
                     // Strips asterisks, spaces and single quotes from both ends of each entry; an
-                    // empty entry shows as "Closed", but one holding only spaces does not.
+                    // empty entry, or one holding only spaces, shows as "Closed".
                     var trimChars = new[] { '*', ' ', '\'' };
 
                     var HoursOfObject = new HoursOf
                     {
                         Day = day.ToString(),
-                        Hours = string.IsNullOrEmpty(item) ? "Closed" : item.Trim(trimChars),
+                        Hours = string.IsNullOrWhiteSpace(item) ? "Closed" : item.Trim(trimChars),
                         IsToday = highlight
                     };
                     HoursOfOpp.Add(HoursOfObject);

@@ -3,7 +3,6 @@ using ElneTro.Models;
 using ElneTro.ViewModels;
 using System;
 using System.Timers;
-using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.Forms;
 
 namespace ElneTro.ViewModels

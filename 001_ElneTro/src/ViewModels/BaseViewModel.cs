@@ -287,7 +287,7 @@ namespace ElneTro.ViewModels
         /// Resolved from DependencyService on every access rather than cached.
         /// </summary>
         public IRemoteDataStore<RemoteJson> RemoteDataStore => DependencyService.Get<IRemoteDataStore<RemoteJson>>();
-        public IPRemoteDataStore<Promos> RemotePromosDataStore => DependencyService.Get<IPRemoteDataStore<Promos>>();
+        public IRemoteDataStore<Promos> RemotePromosDataStore => DependencyService.Get<IRemoteDataStore<Promos>>();
 
         public bool AutoNavigated
         {

@@ -1,6 +1,4 @@
 using ElneTro.Models;
-using Xamarin.CommunityToolkit;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 using Xamarin.Essentials;
 using System;

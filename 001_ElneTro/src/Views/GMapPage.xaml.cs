@@ -49,7 +49,7 @@ namespace ElneTro.Views
         {
             // Navigates by route with the item's Id as the ItemId query value, so the detail page
             // must be registered under this route name.
-            Shell.Current.GoToAsync($"AboutDetailPage?{nameof(Models.AboutDetailModel.ItemId)}={remoteJson.Id}");
+            Shell.Current.GoToAsync($"AboutDetailPage?{nameof(AboutDetailViewModel.ItemId)}={remoteJson.Id}");
         }
 
         private void MapView_InfoWindowLongClicked(object sender, InfoWindowLongClickedEventArgs e)

@@ -1,4 +1,3 @@
-using ElneTro.Helpers;
 using ElneTro.ViewModels;
 using ElneTro.Models;
 using ElneTro.Services;
@@ -6,6 +5,7 @@ using Newtonsoft.Json;
 using System;
 using System.Diagnostics;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
 using Acr.UserDialogs;
 using System.Threading;

@@ -80,12 +80,12 @@ namespace ElneTro.Views
 
         private void teamWebView_Navigated(object sender, WebNavigatedEventArgs e)
         {
-            IsBusy = false;
+            _viewModel.IsBusy = false;
         }
 
         private void teamWebView_Navigating(object sender, WebNavigatingEventArgs e)
         {
-            IsBusy = true;
+            _viewModel.IsBusy = true;
         }
     }
 }

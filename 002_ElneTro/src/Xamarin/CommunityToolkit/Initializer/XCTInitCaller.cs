@@ -1,7 +1,3 @@
-using Android.Content;
-using Android.OS;
-using Java.Lang;
-using Plugin.CurrentActivity;
 using Xamarin.CommunityToolkit.Helpers;
 
 namespace Xamarin.CommunityToolkit.Initializer

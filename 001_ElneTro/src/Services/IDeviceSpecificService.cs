@@ -1,0 +1,13 @@
+namespace ElneTro.Services
+{
+    /// <summary>
+    /// What each platform does its own way, resolved through DependencyService.
+    /// </summary>
+    public interface IDeviceSpecificService
+    {
+        /// <summary>
+        /// Clears the web views' cookies and stored data.
+        /// </summary>
+        void ClearCookies();
+    }
+}

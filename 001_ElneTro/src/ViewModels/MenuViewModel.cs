@@ -1,0 +1,13 @@
+namespace ElneTro.ViewModels
+{
+    /// <summary>
+    /// Menu page: the page shows the menu site and sets IsBusy while it loads.
+    /// </summary>
+    public class MenuViewModel : BaseViewModel
+    {
+        public MenuViewModel()
+        {
+            Title = "Menu";
+        }
+    }
+}
