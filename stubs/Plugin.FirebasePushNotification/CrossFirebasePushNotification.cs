@@ -57,11 +57,20 @@ namespace Plugin.FirebasePushNotification
     /// </summary>
     public static class CrossFirebasePushNotification
     {
-        static readonly IFirebasePushNotification current = new PushService();
+        static IFirebasePushNotification current = new PushService();
 
         public static bool IsSupported => true;
 
         public static IFirebasePushNotification Current => current;
+
+        /// <summary>
+        /// Forgets the token, the topics and the handlers, as a fresh install would (for a new run
+        /// in the same process).
+        /// </summary>
+        public static void Reset()
+        {
+            current = new PushService();
+        }
 
         sealed class PushService : IFirebasePushNotification
         {

@@ -10,9 +10,18 @@ namespace Plugin.Connectivity
     /// </summary>
     public static class CrossConnectivity
     {
-        static readonly IConnectivity current = new DeviceConnectivity();
+        static IConnectivity current = new DeviceConnectivity();
 
         public static IConnectivity Current => current;
+
+        /// <summary>
+        /// Back to connected with no handlers, as a fresh start would (for a new run in the same
+        /// process).
+        /// </summary>
+        public static void Reset()
+        {
+            current = new DeviceConnectivity();
+        }
 
         sealed class DeviceConnectivity : IConnectivity
         {
