@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.Text;
+using Newtonsoft.Json;
 using Plugin.Settings.Abstractions;
 
 namespace Plugin.Settings
@@ -125,7 +125,7 @@ namespace Plugin.Settings
 
                     var directory = Path.GetDirectoryName(Path.GetFullPath(filePath));
                     Directory.CreateDirectory(directory);
-                    File.WriteAllText(filePath, SettingsJson.Write(all));
+                    File.WriteAllText(filePath, JsonConvert.SerializeObject(all, Formatting.Indented));
                 }
             }
 
@@ -138,12 +138,9 @@ namespace Plugin.Settings
                     {
                         try
                         {
-                            foreach (var pair in SettingsJson.Read(File.ReadAllText(filePath)))
-                            {
-                                values[pair.Key] = pair.Value;
-                            }
+                            JsonConvert.PopulateObject(File.ReadAllText(filePath), values, new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
                         }
-                        catch (FormatException)
+                        catch (JsonException)
                         {
                             // A damaged file is treated as empty, as a phone treats lost preferences.
                         }
@@ -151,152 +148,6 @@ namespace Plugin.Settings
                 }
 
                 return values;
-            }
-        }
-
-        /// <summary>
-        /// Reads and writes the settings file: one JSON object whose values are all strings.
-        /// </summary>
-        static class SettingsJson
-        {
-            public static string Write(IDictionary<string, string> all)
-            {
-                var text = new StringBuilder("{");
-                var first = true;
-                foreach (var pair in all)
-                {
-                    text.Append(first ? "\n  " : ",\n  ");
-                    AppendString(text, pair.Key);
-                    text.Append(": ");
-                    AppendString(text, pair.Value);
-                    first = false;
-                }
-
-                return text.Append("\n}\n").ToString();
-            }
-
-            public static List<KeyValuePair<string, string>> Read(string json)
-            {
-                var result = new List<KeyValuePair<string, string>>();
-                var i = 0;
-                Expect(json, ref i, '{');
-                SkipSpace(json, ref i);
-                if (i < json.Length && json[i] == '}')
-                {
-                    return result;
-                }
-
-                while (true)
-                {
-                    var key = ReadString(json, ref i);
-                    Expect(json, ref i, ':');
-                    var value = ReadString(json, ref i);
-                    result.Add(new KeyValuePair<string, string>(key, value));
-
-                    SkipSpace(json, ref i);
-                    if (i < json.Length && json[i] == ',')
-                    {
-                        i++;
-                        continue;
-                    }
-
-                    Expect(json, ref i, '}');
-                    return result;
-                }
-            }
-
-            static void AppendString(StringBuilder text, string value)
-            {
-                text.Append('"');
-                foreach (var c in value)
-                {
-                    switch (c)
-                    {
-                        case '"': text.Append("\\\""); break;
-                        case '\\': text.Append("\\\\"); break;
-                        case '\n': text.Append("\\n"); break;
-                        case '\r': text.Append("\\r"); break;
-                        case '\t': text.Append("\\t"); break;
-                        default:
-                            if (c < ' ')
-                            {
-                                text.Append("\\u").Append(((int)c).ToString("x4", CultureInfo.InvariantCulture));
-                            }
-                            else
-                            {
-                                text.Append(c);
-                            }
-                            break;
-                    }
-                }
-
-                text.Append('"');
-            }
-
-            static string ReadString(string json, ref int i)
-            {
-                Expect(json, ref i, '"');
-                var text = new StringBuilder();
-                while (i < json.Length)
-                {
-                    var c = json[i++];
-                    if (c == '"')
-                    {
-                        return text.ToString();
-                    }
-
-                    if (c != '\\')
-                    {
-                        text.Append(c);
-                        continue;
-                    }
-
-                    if (i >= json.Length)
-                    {
-                        break;
-                    }
-
-                    var escaped = json[i++];
-                    switch (escaped)
-                    {
-                        case 'n': text.Append('\n'); break;
-                        case 'r': text.Append('\r'); break;
-                        case 't': text.Append('\t'); break;
-                        case 'b': text.Append('\b'); break;
-                        case 'f': text.Append('\f'); break;
-                        case 'u':
-                            if (i + 4 > json.Length ||
-                                !int.TryParse(json.Substring(i, 4), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out var code))
-                            {
-                                throw new FormatException("Bad \\u escape in settings file.");
-                            }
-                            text.Append((char)code);
-                            i += 4;
-                            break;
-                        default: text.Append(escaped); break;
-                    }
-                }
-
-                throw new FormatException("Unterminated string in settings file.");
-            }
-
-            static void Expect(string json, ref int i, char expected)
-            {
-                SkipSpace(json, ref i);
-                if (i >= json.Length || json[i] != expected)
-                {
-                    throw new FormatException($"Expected '{expected}' in settings file.");
-                }
-
-                i++;
-            }
-
-            static void SkipSpace(string json, ref int i)
-            {
-                while (i < json.Length && char.IsWhiteSpace(json[i]))
-                {
-                    i++;
-                }
             }
         }
     }
