@@ -171,6 +171,7 @@ namespace ElneTro.Platform
                     shell.PropertyChanged -= OnShellPropertyChanged;
                 }
 
+                (Device.PlatformServices as PlatformServices)?.StopTimers();
                 root = null;
                 rootShown = false;
                 modals = null;
@@ -432,10 +433,14 @@ namespace ElneTro.Platform
         {
             var shell = (Shell)sender;
             Report(e.Current?.Location?.ToString());
-            if (rootShown && modals?.Top == null && ReferenceEquals(shell, root))
+            // A later turn, after Forms' own appearing: a page already shown is not sent it twice.
+            Device.BeginInvokeOnMainThread(() =>
             {
-                shell.CurrentPage?.SendAppearing();
-            }
+                if (rootShown && modals?.Top == null && ReferenceEquals(shell, root))
+                {
+                    shell.CurrentPage?.SendAppearing();
+                }
+            });
         }
 
         private static void MakeCurrentContent(Shell shell)

@@ -130,6 +130,14 @@ namespace ElneTro.Platform
             Timer timer = null;
             timer = new Timer(_ => loop.Post(__ =>
             {
+                lock (timers)
+                {
+                    if (!timers.Contains(timer))
+                    {
+                        return;
+                    }
+                }
+
                 var again = false;
                 try
                 {
@@ -158,6 +166,22 @@ namespace ElneTro.Platform
             }
 
             timer.Change(interval, Timeout.InfiniteTimeSpan);
+        }
+
+        /// <summary>
+        /// Ends every timer, as the app's process ending does.
+        /// </summary>
+        public void StopTimers()
+        {
+            lock (timers)
+            {
+                foreach (var timer in timers)
+                {
+                    timer.Dispose();
+                }
+
+                timers.Clear();
+            }
         }
 
         public void QuitApplication()

@@ -1,0 +1,120 @@
+using System.Collections.Generic;
+using System.Linq;
+using ElneTro.Platform;
+using ElneTro.Views;
+using Newtonsoft.Json.Linq;
+using Plugin.FirebasePushNotification;
+using Xamarin.Forms;
+using Xunit;
+
+namespace ElneTro.Tests
+{
+    /// <summary>
+    /// Jobs 4-5: push notifications received or opened, the token reports, and the NotificationPage.
+    /// </summary>
+    public class PushTests
+    {
+        static readonly Dictionary<string, object> Deal = new Dictionary<string, object>
+        {
+            { "title", "Two for one" },
+            { "body", "Tacos, today only" },
+        };
+
+        [Fact]
+        public void AReceivedPushIsReportedReloadsAndShowsThePage()
+        {
+            using (var run = new AppRun(fix: AppRun.Atlanta))
+            {
+                run.Settle();
+                Phone.WaitIdle();
+                var reports = run.TokenReports.Count;
+                var loads = run.Requests.Count(r => r == "GET /locations/96DUR");
+                CrossFirebasePushNotification.Current.ReceiveNotification(Deal);
+                var page = run.Shows<NotificationPage>();
+                Assert.Equal("Two for one", Text(page, "nTitle"));
+                Assert.Equal("An important message", Text(page, "MainTitle"));
+                Assert.True(run.Requests.Count(r => r == "GET /locations/96DUR") > loads);
+                Assert.True(run.WaitFor(() => run.TokenReports.Count > reports));
+                var report = JObject.Parse(run.TokenReports.Last());
+                Assert.Equal(CrossFirebasePushNotification.Current.Token, (string)report["TokenID"]);
+                Assert.NotEqual("0001-01-01 00:00:00", (string)report["LastNotificationTime"]);
+                Assert.Equal("96DUR-ATL", (string)report["PreferredLocation"]);
+            }
+        }
+
+        [Fact]
+        public void AnOpenedPushShowsThePageOnlyWhenItCarriesMoreThanOneEntry()
+        {
+            using (var run = new AppRun(fix: AppRun.Atlanta))
+            {
+                run.Settle();
+                Phone.WaitIdle();
+                CrossFirebasePushNotification.Current.OpenNotification(new Dictionary<string, object> { { "title", "Hi" } });
+                Phone.WaitIdle();
+                Assert.Empty(Phone.ModalStack);
+                CrossFirebasePushNotification.Current.OpenNotification(new Dictionary<string, object>
+                {
+                    { "aps.alert.title", "Two for one" },
+                    { "aps.alert.body", "Tacos, today only" },
+                });
+                var page = run.Shows<NotificationPage>();
+                Assert.Equal("Two for one", Text(page, "nTitle"));
+                Assert.Equal("Tacos, today only", Text(page, "nBody"));
+                Assert.False(Phone.OnMain(() => AppRun.Find<StackLayout>(page, "SocialStack").IsVisible));
+                Phone.WaitIdle();
+                Assert.Single(Phone.ModalStack);
+            }
+        }
+
+        [Fact]
+        public void TheStartAndARefreshedTokenAreReportedAndAccepted()
+        {
+            using (var run = new AppRun(fix: AppRun.Atlanta))
+            {
+                Assert.True(run.WaitFor(() => run.TokenReports.Any()));
+                var first = JObject.Parse(run.TokenReports[0]);
+                Assert.Equal(CrossFirebasePushNotification.Current.Token, (string)first["TokenID"]);
+                Assert.Equal("0001-01-01 00:00:00", (string)first["LastNotificationTime"]);
+                Assert.Equal(1, (int)first["LaunchTimes"]);
+                run.Settle();
+                Phone.WaitIdle();
+                Assert.All(run.TokenReports, r => Assert.Contains("\"0001-01-01 00:00:00\"", r));
+                CrossFirebasePushNotification.Current.RefreshToken();
+                var token = CrossFirebasePushNotification.Current.Token;
+                Assert.True(run.WaitFor(() => run.TokenReports.Any(r => r.Contains(token))));
+                Assert.DoesNotContain("refused", run.Output);
+            }
+        }
+
+        [Fact]
+        public void NotificationPageShowsTheSocialLinkAndClosesBackToHome()
+        {
+            using (var run = new AppRun(fix: AppRun.Atlanta))
+            {
+                run.Settle();
+                _ = Phone.GoTo("//AccountPage");
+                run.Shows<AccountPage>();
+                CrossFirebasePushNotification.Current.ReceiveNotification(new Dictionary<string, object>(Deal)
+                {
+                    { "socialurl", "https://www.facebook.com/durogrill.example" },
+                    { "socialtext", "Follow us" },
+                });
+                var page = run.Shows<NotificationPage>();
+                Assert.Equal("A new deal has just arrived!", Text(page, "MainTitle"));
+                Assert.Equal("Tacos, today only", Text(page, "nBody"));
+                Assert.True(Phone.OnMain(() => AppRun.Find<StackLayout>(page, "SocialStack").IsVisible));
+                Assert.Equal("\uF082", Phone.OnMain(() => AppRun.Find<Span>(page, "nIcon").Text));
+                Phone.RunOnMain(() => AppRun.Invoke(page, "Social_Tapped"));
+                Assert.True(run.WaitFor(() => run.Output.Contains("[Browser] open https://www.facebook.com/durogrill.example")));
+                run.Close();
+                run.Shows<HomePage>();
+                Assert.Empty(Phone.ModalStack);
+            }
+        }
+
+        static string Text(Page page, string label)
+        {
+            return Phone.OnMain(() => AppRun.Find<Label>(page, label).Text);
+        }
+    }
+}
