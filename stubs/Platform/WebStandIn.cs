@@ -16,7 +16,6 @@ namespace ElneTro.Platform
     {
         private readonly IWebViewController controller;
         private readonly Stack<string> back = new Stack<string>();
-        private readonly Stack<string> forward = new Stack<string>();
         private bool settingSource;
 
         internal WebStandIn(WebView view)
@@ -25,15 +24,7 @@ namespace ElneTro.Platform
             controller = view;
             view.PropertyChanged += OnPropertyChanged;
             controller.EvaluateJavaScriptRequested += Evaluate;
-            controller.GoBackRequested += (s, e) => Step(back, forward, WebNavigationEvent.Back);
-            controller.GoForwardRequested += (s, e) => Step(forward, back, WebNavigationEvent.Forward);
-            controller.ReloadRequested += (s, e) =>
-            {
-                if (Url != null)
-                {
-                    Device.BeginInvokeOnMainThread(() => Navigate(Url, WebNavigationEvent.Refresh, false));
-                }
-            };
+            controller.GoBackRequested += (s, e) => GoBack();
             if (view.Source != null)
             {
                 LoadSource();
@@ -105,7 +96,6 @@ namespace ElneTro.Platform
             if (remember && Url != null && Url != url)
             {
                 back.Push(Url);
-                forward.Clear();
             }
 
             Url = url;
@@ -125,23 +115,15 @@ namespace ElneTro.Platform
 
             controller.SendNavigated(new WebNavigatedEventArgs(kind, source, url, WebNavigationResult.Success));
             controller.CanGoBack = back.Count > 0;
-            controller.CanGoForward = forward.Count > 0;
         }
 
-        private void Step(Stack<string> from, Stack<string> to, WebNavigationEvent kind)
+        private void GoBack()
         {
-            if (from.Count == 0)
+            if (back.Count > 0)
             {
-                return;
+                var url = back.Pop();
+                Device.BeginInvokeOnMainThread(() => Navigate(url, WebNavigationEvent.Back, false));
             }
-
-            var url = from.Pop();
-            if (Url != null)
-            {
-                to.Push(Url);
-            }
-
-            Device.BeginInvokeOnMainThread(() => Navigate(url, kind, false));
         }
 
         private Task<string> Evaluate(string script)
