@@ -15,6 +15,11 @@ namespace ElneTro.Views
         {
             InitializeComponent();
 
+            ShowSaved();
+        }
+
+        void ShowSaved()
+        {
             NameEntry.Text = Settings.Name;
             EmailEntry.Text = Settings.Email;
             PhoneEntry.Text = Settings.Phone;
@@ -35,9 +40,7 @@ namespace ElneTro.Views
             Settings.ClearEverything();
             DependencyService.Get<IDeviceSpecificService>()?.ClearCookies();
 
-            NameEntry.Text = Settings.Name;
-            EmailEntry.Text = Settings.Email;
-            PhoneEntry.Text = Settings.Phone;
+            ShowSaved();
         }
     }
 }
