@@ -167,6 +167,14 @@ namespace ElneTro.Tests
             return Phone.OnMain(() => page.FindByName<T>(name));
         }
 
+        /// <summary>
+        /// The text of a named label of a page.
+        /// </summary>
+        public static string Text(Element page, string label)
+        {
+            return Find<Label>(page, label).Text;
+        }
+
         public bool WaitFor(Func<bool> condition, int timeoutMs = 10000)
         {
             return Phone.WaitFor(condition, timeoutMs);

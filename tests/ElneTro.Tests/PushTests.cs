@@ -31,8 +31,8 @@ namespace ElneTro.Tests
                 var loads = run.Requests.Count(r => r == "GET /locations/96DUR");
                 CrossFirebasePushNotification.Current.ReceiveNotification(Deal);
                 var page = run.Shows<NotificationPage>();
-                Assert.Equal("Two for one", Text(page, "nTitle"));
-                Assert.Equal("An important message", Text(page, "MainTitle"));
+                Assert.Equal("Two for one", AppRun.Text(page, "nTitle"));
+                Assert.Equal("An important message", AppRun.Text(page, "MainTitle"));
                 Assert.True(run.Requests.Count(r => r == "GET /locations/96DUR") > loads);
                 Assert.True(run.WaitFor(() => run.TokenReports.Count > reports));
                 var report = JObject.Parse(run.TokenReports.Last());
@@ -58,8 +58,8 @@ namespace ElneTro.Tests
                     { "aps.alert.body", "Tacos, today only" },
                 });
                 var page = run.Shows<NotificationPage>();
-                Assert.Equal("Two for one", Text(page, "nTitle"));
-                Assert.Equal("Tacos, today only", Text(page, "nBody"));
+                Assert.Equal("Two for one", AppRun.Text(page, "nTitle"));
+                Assert.Equal("Tacos, today only", AppRun.Text(page, "nBody"));
                 Assert.False(Phone.OnMain(() => AppRun.Find<StackLayout>(page, "SocialStack").IsVisible));
                 Phone.WaitIdle();
                 Assert.Single(Phone.ModalStack);
@@ -100,8 +100,8 @@ namespace ElneTro.Tests
                     { "socialtext", "Follow us" },
                 });
                 var page = run.Shows<NotificationPage>();
-                Assert.Equal("A new deal has just arrived!", Text(page, "MainTitle"));
-                Assert.Equal("Tacos, today only", Text(page, "nBody"));
+                Assert.Equal("A new deal has just arrived!", AppRun.Text(page, "MainTitle"));
+                Assert.Equal("Tacos, today only", AppRun.Text(page, "nBody"));
                 Assert.True(Phone.OnMain(() => AppRun.Find<StackLayout>(page, "SocialStack").IsVisible));
                 Assert.Equal("\uF082", Phone.OnMain(() => AppRun.Find<Span>(page, "nIcon").Text));
                 Phone.RunOnMain(() => AppRun.Invoke(page, "Social_Tapped"));
@@ -110,11 +110,6 @@ namespace ElneTro.Tests
                 run.Shows<HomePage>();
                 Assert.Empty(Phone.ModalStack);
             }
-        }
-
-        static string Text(Page page, string label)
-        {
-            return Phone.OnMain(() => AppRun.Find<Label>(page, label).Text);
         }
     }
 }

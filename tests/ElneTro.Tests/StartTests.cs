@@ -26,7 +26,7 @@ namespace ElneTro.Tests
                 Assert.StartsWith("[", Settings.SavedJson);
                 Assert.Equal("96DUR-ATL", Settings.PreferredLocation);
                 Assert.Equal(App.MenuBaseUrl + "duro-midtown", Settings.MenuUrl);
-                Assert.Contains("Duro Grill Midtown", Text(Phone.ModalStack.Last(), "nTitle"));
+                Assert.Contains("Duro Grill Midtown", AppRun.Text(Phone.ModalStack.Last(), "nTitle"));
                 Assert.Contains("96DUR-ATL", CrossFirebasePushNotification.Current.SubscribedTopics);
                 Assert.Contains("96DUR", CrossFirebasePushNotification.Current.SubscribedTopics);
                 Assert.True(run.WaitFor(() => Phone.Shown.Any(s => s.Title == "A fatal error has occured")));
@@ -44,7 +44,7 @@ namespace ElneTro.Tests
                 Phone.WaitIdle();
                 var notice = Phone.CurrentPage;
                 var shown = Phone.ModalStack.Count;
-                Assert.StartsWith("Oh no!", Text(notice, "nTitle"));
+                Assert.StartsWith("Oh no!", AppRun.Text(notice, "nTitle"));
                 run.Close();
                 Phone.WaitIdle();
                 Assert.Same(notice, Phone.CurrentPage);
@@ -162,11 +162,6 @@ namespace ElneTro.Tests
                 Phone.WaitIdle();
                 Assert.DoesNotContain(Phone.Shown, s => s.Title.StartsWith("A fatal"));
             }
-        }
-
-        static string Text(object page, string label)
-        {
-            return Phone.OnMain(() => AppRun.Find<Xamarin.Forms.Label>((Xamarin.Forms.Element)page, label).Text);
         }
 
         static int Loads(AppRun run)
