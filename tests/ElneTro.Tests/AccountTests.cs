@@ -44,6 +44,11 @@ namespace ElneTro.Tests
                 TapVersion(page, 1);
                 Assert.Contains("[Alert] Super secret information :): Jane Doe", run.Output);
                 Assert.Contains("Subscribed to: 96DUR-ATL", run.Output);
+
+                // The version is stamped at the build: "Built On" gives its day and minute.
+                var builtOn = DateTime.Parse(System.Text.RegularExpressions.Regex.Match(run.Output, @"Built On :(.*?)\\n").Groups[1].Value);
+                var built = System.IO.File.GetLastWriteTime(typeof(App).Assembly.Location);
+                Assert.InRange(builtOn, built.AddMinutes(-30), built);
             }
         }
 
