@@ -16,6 +16,7 @@ namespace ElneTro.Platform
             new BlockingCollection<(SendOrPostCallback, object)>();
 
         private int busy;
+        private volatile bool quit;
 
         /// <summary>
         /// Starts the main thread.
@@ -46,9 +47,35 @@ namespace ElneTro.Platform
         /// </summary>
         public bool IsIdle => queue.Count == 0 && Volatile.Read(ref busy) == 0;
 
+        /// <summary>
+        /// The work items queued and not yet running.
+        /// </summary>
+        public int Queued => queue.Count;
+
         public override void Post(SendOrPostCallback d, object state)
         {
-            queue.Add((d, state));
+            try
+            {
+                queue.Add((d, state));
+            }
+            catch (InvalidOperationException)
+            {
+                // The loop has quit, as the app's process has ended: its work is dropped.
+            }
+        }
+
+        /// <summary>
+        /// Ends the main thread, as the app's process ending does: the item running finishes, and
+        /// what is queued or posted later is dropped.
+        /// </summary>
+        public void Quit()
+        {
+            quit = true;
+            queue.CompleteAdding();
+            if (!IsMainThread)
+            {
+                Thread.Join(TimeSpan.FromSeconds(30));
+            }
         }
 
         public override void Send(SendOrPostCallback d, object state)
@@ -96,6 +123,11 @@ namespace ElneTro.Platform
             SetSynchronizationContext(this);
             foreach (var item in queue.GetConsumingEnumerable())
             {
+                if (quit)
+                {
+                    return;
+                }
+
                 Volatile.Write(ref busy, 1);
                 try
                 {

@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
@@ -81,7 +82,8 @@ namespace ElneTro.Platform
         public static IReadOnlyList<Page> ModalStack => OnMain(() => modals?.ModalStack.ToList() ?? new List<Page>());
 
         /// <summary>
-        /// Sets up the platform once: main thread, Device.PlatformServices, system resources, alerts.
+        /// Sets up the platform (again after Stop): main thread, Device.PlatformServices, system
+        /// resources, alerts.
         /// </summary>
         public static void Init()
         {
@@ -154,10 +156,16 @@ namespace ElneTro.Platform
         }
 
         /// <summary>
-        /// Closes the app's pages and forgets the app (for starting another in the same process).
+        /// Closes the app's pages and ends it as its process ending would, so that nothing it still
+        /// has to do reaches another app started later in the same process.
         /// </summary>
         public static void Stop()
         {
+            if (Main == null)
+            {
+                return;
+            }
+
             RunOnMain(() =>
             {
                 if (root != null)
@@ -178,6 +186,15 @@ namespace ElneTro.Platform
                 App = null;
                 Application.ClearCurrent();
             });
+
+            // The work its main thread still had or is handed later is dropped, and so are its
+            // message subscribers; the next start gets a new main thread.
+            lock (Gate)
+            {
+                Main.Quit();
+                Main = null;
+                typeof(MessagingCenter).GetMethod("ClearSubscribers", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+            }
         }
 
         /// <summary>

@@ -47,7 +47,7 @@ namespace ElneTro.Platform
 
         public Ticker CreateTicker()
         {
-            return new LoopTicker(loop);
+            return new LoopTicker();
         }
 
         public Assembly[] GetAssemblies()
@@ -195,21 +195,16 @@ namespace ElneTro.Platform
         }
 
         /// <summary>
-        /// The animation ticker, signalling about 60 times a second on the main thread while enabled.
+        /// The animation ticker, signalling about 60 times a second on the main thread while enabled
+        /// (Forms keeps one for the process, so it follows the main thread of each start).
         /// </summary>
         private sealed class LoopTicker : Ticker
         {
-            private readonly MainLoop loop;
             private Timer timer;
-
-            public LoopTicker(MainLoop loop)
-            {
-                this.loop = loop;
-            }
 
             protected override void EnableTimer()
             {
-                timer = new Timer(_ => loop.Post(__ => SendSignals(), null), null, 16, 16);
+                timer = new Timer(_ => Phone.Main?.Post(__ => SendSignals(), null), null, 16, 16);
             }
 
             protected override void DisableTimer()

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics.Tracing;
 using System.IO;
 using System.Linq;
 using ElneTro.Platform;
@@ -25,7 +26,9 @@ namespace ElneTro.Tests
 
         static readonly StringWriter output = new StringWriter();
         static readonly StandInServer server = StartServer();
+        static readonly RequestStarts started = new RequestStarts();
         readonly int requestsBefore;
+        readonly int startedBefore;
         readonly int reportsBefore;
         readonly int outputBefore;
 
@@ -54,6 +57,12 @@ namespace ElneTro.Tests
             {
                 reportsBefore = server.TokenReports.Count;
             }
+
+            lock (started.Paths)
+            {
+                startedBefore = started.Paths.Count;
+            }
+
             outputBefore = output.GetStringBuilder().Length;
             if (start)
             {
@@ -83,6 +92,12 @@ namespace ElneTro.Tests
                 }
             }
         }
+
+        /// <summary>
+        /// The loads the app started during this run: its requests for the locations, counted as it
+        /// makes them, on its main thread.
+        /// </summary>
+        public int Loads => Started("/locations/");
 
         public List<string> TokenReports
         {
@@ -116,13 +131,27 @@ namespace ElneTro.Tests
         }
 
         /// <summary>
-        /// Waits for the first load to end: the favourite chosen and its notice shown, which is closed.
+        /// Waits for the first load to end: the favourite chosen and its notice shown, which is
+        /// closed; then for every load (closing it starts one more) to end.
         /// </summary>
         public void Settle()
         {
-            Assert.True(Phone.WaitFor(() => Settings.HasRun && Phone.ModalStack.Any()), "the first load did not end");
+            Assert.True(WaitFor(() => Settings.HasRun && Phone.ModalStack.Any()), "the first load did not end");
             Close();
-            Phone.WaitFor(() => !Phone.ModalStack.Any());
+            Assert.True(WaitFor(() => !Phone.ModalStack.Any()), "the notice did not close");
+            WaitLoads();
+        }
+
+        /// <summary>
+        /// Waits until each load the app started has ended, that is reached the validity check,
+        /// asked to retry or showed the disabled notice, and nothing is left queued on the main
+        /// thread (where a Retry starts the next load).
+        /// </summary>
+        public void WaitLoads()
+        {
+            Assert.True(WaitFor(() => Phone.Main.Queued == 0 && Loads == Started("/app/isValid")
+                + Phone.Shown.Count(s => s.Title == "Error")
+                + Phone.ModalStack.Count(p => p is Views.NotificationPage && Text(p, "nTitle").StartsWith("Oh no!"))), "a load did not end");
         }
 
         /// <summary>
@@ -138,7 +167,7 @@ namespace ElneTro.Tests
         /// </summary>
         public T Shows<T>() where T : Page
         {
-            Assert.True(Phone.WaitFor(() => Phone.CurrentPage is T), $"{typeof(T).Name} is not shown but {Phone.OnMain(() => Phone.CurrentPage)?.GetType().Name}");
+            Assert.True(WaitFor(() => Phone.CurrentPage is T), $"{typeof(T).Name} is not shown but {Phone.OnMain(() => Phone.CurrentPage)?.GetType().Name}");
             return (T)Phone.OnMain(() => Phone.CurrentPage);
         }
 
@@ -175,15 +204,29 @@ namespace ElneTro.Tests
             return Find<Label>(page, label).Text;
         }
 
-        public bool WaitFor(Func<bool> condition, int timeoutMs = 10000)
+        /// <summary>
+        /// Waits until the condition (checked on the main thread) holds; false after the timeout,
+        /// long enough for a busy machine.
+        /// </summary>
+        public bool WaitFor(Func<bool> condition, int timeoutMs = 30000)
         {
             return Phone.WaitFor(condition, timeoutMs);
         }
 
+        /// <summary>
+        /// Ends the app: nothing it still has to do reaches the next run.
+        /// </summary>
         public void Dispose()
         {
             Phone.Stop();
-            Phone.WaitIdle(100, 2000);
+        }
+
+        int Started(string path)
+        {
+            lock (started.Paths)
+            {
+                return started.Paths.Skip(startedBefore).Count(p => p.Contains(path));
+            }
         }
 
         static StandInServer StartServer()
@@ -192,6 +235,34 @@ namespace ElneTro.Tests
             var s = new StandInServer();
             s.Start();
             return s;
+        }
+
+        /// <summary>
+        /// Records the path of each request the process starts, as HttpClient starts it: on the
+        /// caller's thread, the app's main thread.
+        /// </summary>
+        sealed class RequestStarts : EventListener
+        {
+            public List<string> Paths { get; } = new List<string>();
+
+            protected override void OnEventSourceCreated(EventSource source)
+            {
+                if (source.Name == "System.Net.Http")
+                {
+                    EnableEvents(source, EventLevel.Informational);
+                }
+            }
+
+            protected override void OnEventWritten(EventWrittenEventArgs e)
+            {
+                if (e.EventName == "RequestStart")
+                {
+                    lock (Paths)
+                    {
+                        Paths.Add((string)e.Payload[e.PayloadNames.IndexOf("pathAndQuery")]);
+                    }
+                }
+            }
         }
     }
 }

@@ -42,7 +42,7 @@ namespace ElneTro.Tests
         {
             using (var run = new AppRun(fix: AppRun.Atlanta))
             {
-                FindTests.SettleLoads(run);
+                run.Settle();
                 Settings.PreferredLocation = "";
                 var vm = OpenDeals(run, false);
                 Assert.Empty(Codes(vm));
@@ -102,7 +102,7 @@ namespace ElneTro.Tests
         {
             if (settle)
             {
-                FindTests.SettleLoads(run);
+                run.Settle();
             }
 
             Phone.GoTo("//DealsPage").Wait();
@@ -115,7 +115,7 @@ namespace ElneTro.Tests
         {
             if (settle)
             {
-                FindTests.SettleLoads(run);
+                run.Settle();
             }
 
             Phone.GoTo("DealsDetailPage?ItemId=" + code).Wait();

@@ -159,7 +159,7 @@ namespace ElneTro.Tests
         {
             if (settle)
             {
-                FindTests.SettleLoads(run);
+                run.Settle();
             }
 
             Phone.GoTo("AboutDetailPage?ItemId=" + id).Wait();

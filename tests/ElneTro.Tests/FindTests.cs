@@ -38,7 +38,7 @@ namespace ElneTro.Tests
         {
             using (var run = new AppRun(fix: AppRun.Atlanta))
             {
-                SettleLoads(run);
+                run.Settle();
                 Settings.SavedJson = new JArray(JArray.Parse(Settings.SavedJson)[2]).ToString();
                 Phone.GoTo("//AboutPage").Wait();
                 var detail = run.Shows<AboutDetailPage>();
@@ -52,7 +52,7 @@ namespace ElneTro.Tests
         {
             using (var run = new AppRun(fix: AppRun.Atlanta))
             {
-                SettleLoads(run);
+                run.Settle();
                 Phone.GoTo("//AboutPage").Wait();
                 run.Shows<GMapPage>();
                 Assert.True(run.WaitFor(() => Hints(run) > 0));
@@ -98,7 +98,7 @@ namespace ElneTro.Tests
         /// </summary>
         internal static AboutPage OpenFind(AppRun run, string favourite = null)
         {
-            SettleLoads(run);
+            run.Settle();
             if (favourite != null)
             {
                 Settings.PreferredLocation = favourite;
@@ -108,17 +108,6 @@ namespace ElneTro.Tests
             run.Shows<GMapPage>();
             Phone.GoTo("..").Wait();
             return run.Shows<AboutPage>();
-        }
-
-        /// <summary>
-        /// Closes the first load's notice and waits for every load (closing it starts one more).
-        /// </summary>
-        internal static void SettleLoads(AppRun run)
-        {
-            run.Settle();
-            Phone.WaitIdle();
-            Assert.True(run.WaitFor(() => Phone.Shown.Count(s => s.Title == "A fatal error has occured") == run.Requests.Count(r => r.StartsWith("GET /locations/"))), "a load did not end");
-            Phone.WaitIdle();
         }
 
         static int Hints(AppRun run)

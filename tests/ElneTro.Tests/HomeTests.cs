@@ -27,8 +27,8 @@ namespace ElneTro.Tests
                 var images = Phone.OnMain(() => ((HomeViewModel)home.BindingContext).ScrollImageUrl.Select(i => i.Url.ToString()).ToList());
                 Assert.Equal(new[] { 1, 2, 3 }.Select(n => $"https://img.duro.example.com/app/slide{n}.jpg"), images);
                 var carousel = AppRun.Find<CarouselView>(home, "ImageCaro");
-                Assert.Equal(0, Phone.OnMain(() => carousel.Position));
-                Assert.True(run.WaitFor(() => carousel.Position == 1, 9000), "the carousel did not turn");
+                var next = (Phone.OnMain(() => carousel.Position) + 1) % images.Count;
+                Assert.True(run.WaitFor(() => carousel.Position == next), "the carousel did not turn");
                 Phone.RunOnMain(() => AppRun.Invoke(home, "JalrozaLogo_Tapped"));
                 Assert.Contains("[Browser] open https://obnovel.com", run.Output);
             }

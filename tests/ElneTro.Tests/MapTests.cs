@@ -60,7 +60,7 @@ namespace ElneTro.Tests
 
         static GMapPage OpenMap(AppRun run)
         {
-            FindTests.SettleLoads(run);
+            run.Settle();
             Phone.GoTo("//AboutPage/GMapPage").Wait();
             return run.Shows<GMapPage>();
         }

@@ -20,24 +20,24 @@ namespace ElneTro.Tests
             { "body", "Tacos, today only" },
         };
 
+        const string NoTime = "\"LastNotificationTime\":\"0001-01-01 00:00:00\"";
+
         [Fact]
         public void AReceivedPushIsReportedReloadsAndShowsThePage()
         {
             using (var run = new AppRun(fix: AppRun.Atlanta))
             {
                 run.Settle();
-                Phone.WaitIdle();
-                var reports = run.TokenReports.Count;
-                var loads = run.Requests.Count(r => r == "GET /locations/96DUR");
+                var loads = run.Loads;
                 CrossFirebasePushNotification.Current.ReceiveNotification(Deal);
                 var page = run.Shows<NotificationPage>();
                 Assert.Equal("Two for one", AppRun.Text(page, "nTitle"));
                 Assert.Equal("An important message", AppRun.Text(page, "MainTitle"));
-                Assert.True(run.Requests.Count(r => r == "GET /locations/96DUR") > loads);
-                Assert.True(run.WaitFor(() => run.TokenReports.Count > reports));
-                var report = JObject.Parse(run.TokenReports.Last());
+                Assert.True(run.Loads > loads);
+                // The start's report carries no notification time; the push's report does.
+                Assert.True(run.WaitFor(() => run.TokenReports.Any(r => !r.Contains(NoTime))));
+                var report = JObject.Parse(run.TokenReports.Single(r => !r.Contains(NoTime)));
                 Assert.Equal(CrossFirebasePushNotification.Current.Token, (string)report["TokenID"]);
-                Assert.NotEqual("0001-01-01 00:00:00", (string)report["LastNotificationTime"]);
                 Assert.Equal("96DUR-ATL", (string)report["PreferredLocation"]);
             }
         }
@@ -48,7 +48,6 @@ namespace ElneTro.Tests
             using (var run = new AppRun(fix: AppRun.Atlanta))
             {
                 run.Settle();
-                Phone.WaitIdle();
                 CrossFirebasePushNotification.Current.OpenNotification(new Dictionary<string, object> { { "title", "Hi" } });
                 Phone.WaitIdle();
                 Assert.Empty(Phone.ModalStack);
@@ -77,8 +76,7 @@ namespace ElneTro.Tests
                 Assert.Equal("0001-01-01 00:00:00", (string)first["LastNotificationTime"]);
                 Assert.Equal(1, (int)first["LaunchTimes"]);
                 run.Settle();
-                Phone.WaitIdle();
-                Assert.All(run.TokenReports, r => Assert.Contains("\"0001-01-01 00:00:00\"", r));
+                Assert.All(run.TokenReports, r => Assert.Contains(NoTime, r));
                 CrossFirebasePushNotification.Current.RefreshToken();
                 var token = CrossFirebasePushNotification.Current.Token;
                 Assert.True(run.WaitFor(() => run.TokenReports.Any(r => r.Contains(token))));

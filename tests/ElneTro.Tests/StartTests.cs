@@ -41,7 +41,7 @@ namespace ElneTro.Tests
             using (var run = new AppRun(group: "00OFF"))
             {
                 run.Shows<NotificationPage>();
-                Phone.WaitIdle();
+                run.WaitLoads();
                 var notice = Phone.CurrentPage;
                 var shown = Phone.ModalStack.Count;
                 Assert.StartsWith("Oh no!", AppRun.Text(notice, "nTitle"));
@@ -64,8 +64,13 @@ namespace ElneTro.Tests
                     var good = App.OIDUrl.Replace(group, "96DUR");
                     run.Answer = (text, buttons) =>
                     {
+                        if (!text.Contains(message))
+                        {
+                            return null;
+                        }
+
                         App.OIDUrl = good;
-                        return text.Contains(message) ? "Retry" : null;
+                        return "Retry";
                     };
                     Phone.RunOnMain(() => CrossConnectivity.Current.IsConnected = true);
                     run.Settle();
@@ -81,14 +86,12 @@ namespace ElneTro.Tests
         {
             using (var run = new AppRun(seed: () => CrossConnectivity.Current.IsConnected = false))
             {
-                Phone.WaitIdle();
-                Assert.DoesNotContain("GET /locations/96DUR", run.Requests);
+                Assert.Equal(0, run.Loads);
                 Phone.RunOnMain(() => CrossConnectivity.Current.IsConnected = true);
                 run.Settle();
-                Phone.WaitIdle();
-                var loads = Loads(run);
+                var loads = run.Loads;
                 Phone.Resume();
-                Assert.True(run.WaitFor(() => Loads(run) > loads), "no reload on resume");
+                Assert.True(run.Loads > loads, "no reload on resume");
             }
         }
 
@@ -136,7 +139,6 @@ namespace ElneTro.Tests
             using (var run = new AppRun(fix: AppRun.Atlanta))
             {
                 run.Settle();
-                Phone.WaitIdle();
                 Assert.Equal("duro", Settings.OrgUrl);
                 var loads = Checks(run);
                 Phone.Resume();
@@ -162,11 +164,6 @@ namespace ElneTro.Tests
                 Phone.WaitIdle();
                 Assert.DoesNotContain(Phone.Shown, s => s.Title.StartsWith("A fatal"));
             }
-        }
-
-        static int Loads(AppRun run)
-        {
-            return run.Requests.Count(r => r == "GET /locations/96DUR");
         }
 
         static int Checks(AppRun run)
