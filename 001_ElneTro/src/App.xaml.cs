@@ -101,7 +101,8 @@ namespace ElneTro
         public void DisplayTheUrl (string url)
         {
             url = url.Replace("restaurant://", "");
-            Shell.Current.GoToAsync("//OrderPage?LoadedURL=" + url);
+            // Escaped, so that the address's own query and escapes reach LoadedURL whole.
+            Shell.Current.GoToAsync("//OrderPage?LoadedURL=" + Uri.EscapeDataString(url));
         }
     }
 }

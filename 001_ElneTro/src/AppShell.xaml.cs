@@ -8,6 +8,7 @@ using Plugin.FirebasePushNotification;
 using Plugin.Geolocator;
 using Plugin.Settings;
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
@@ -125,7 +126,8 @@ namespace ElneTro
                 if(sendtoken)
                     SendTokenID(CrossFirebasePushNotification.Current.Token, DateTime.UtcNow);
 
-                // Data is reloaded before the notification page is pushed.
+                // Data is reloaded before the notification page is pushed (a load already running
+                // stands for the reload).
                 await LoadData();
 
                 await Shell.Current.Navigation.PushModalAsync(new NotificationPage(p));
@@ -273,12 +275,22 @@ namespace ElneTro
         }
 
         /// <summary>
+        /// True while a load runs, so that a call meanwhile (at start the constructor's and the
+        /// first OnAppearing's overlap) does not load, subscribe and notify a second time.
+        /// </summary>
+        bool isLoading;
+
+        /// <summary>
         /// Loads the URLs remotely
         /// 
         /// Note: before changing the data, ensure it's changed in the Settings as well.
         /// </summary>
         public async Task LoadData ()
         {
+            if (isLoading)
+                return;
+
+            isLoading = true;
             // Any exception below leads to a retry prompt, and each Retry calls LoadData again.
             try {
                 string imageUrls = null;
@@ -312,6 +324,7 @@ namespace ElneTro
                     // exactly "[]".
                     if (items.Count() == 0)
                     {
+                        isLoading = false;
                         if (await DisplayAlert("Error", "Invalid data was returned from the server.\n\nDo you want to retry?", "Retry", "Cancel"))
                             await LoadData();
 
@@ -345,7 +358,7 @@ namespace ElneTro
 
                 if(geoip != null)
                 {
-                    var loc = new Xamarin.Essentials.Location(Convert.ToDouble(geoip.Latitude), Convert.ToDouble(geoip.Longitude));
+                    var loc = new Xamarin.Essentials.Location(Convert.ToDouble(geoip.Latitude, CultureInfo.InvariantCulture), Convert.ToDouble(geoip.Longitude, CultureInfo.InvariantCulture));
 
                     Settings.GeoLocation = loc.ToString();
                 }
@@ -376,8 +389,12 @@ namespace ElneTro
                 }
             }
             catch (Exception ex) {
+                isLoading = false;
                 if (await DisplayAlert("Error", "LoadData: " + ex.Message + "\n\nDo you want to retry?", "Retry", "Cancel"))
                     await LoadData();
+            }
+            finally {
+                isLoading = false;
             }
         }
 

@@ -108,7 +108,16 @@ namespace ElneTro.Platform
                 DependencyService.Register<ISystemResourcesProvider, SystemResourcesProvider>();
                 MessagingCenter.Subscribe<Page, AlertArguments>(Subscriber, Page.AlertSignalName, (page, args) => ShowAlert(args));
                 MessagingCenter.Subscribe<Page, ActionSheetArguments>(Subscriber, Page.ActionSheetSignalName, (page, args) => ShowSheet(args));
+
+                // The app's head ends the app by killing its process: the phone ends the app then.
+                Android.OS.Process.Killed -= OnKilled;
+                Android.OS.Process.Killed += OnKilled;
             }
+        }
+
+        private static void OnKilled(int pid)
+        {
+            Stop();
         }
 
         /// <summary>

@@ -67,6 +67,8 @@ namespace ElneTro.Platform
                 done.Set();
             };
 
+            // The app ended itself (its process killed, as its exit asks): so does its start.
+            Android.OS.Process.Killed += pid => done.Set();
             Phone.AnswerFromConsole = true;
             Phone.Start();
             if (link != null)

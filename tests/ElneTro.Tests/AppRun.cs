@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.Tracing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using ElneTro.Platform;
@@ -33,11 +34,13 @@ namespace ElneTro.Tests
         readonly int outputBefore;
 
         /// <summary>
-        /// Prepares a run; seed sets the stored settings and the device before the app starts.
+        /// Prepares a run; seed sets the stored settings and the device before the app starts, and
+        /// culture the device's locale (such as "de-DE", with a decimal comma).
         /// </summary>
-        public AppRun(string group = "96DUR", Location fix = null, Action seed = null, bool start = true)
+        public AppRun(string group = "96DUR", Location fix = null, Action seed = null, bool start = true, string culture = null)
         {
             Phone.Stop();
+            CultureInfo.DefaultThreadCurrentCulture = culture == null ? null : new CultureInfo(culture);
             Phone.Shown.Clear();
             Phone.Navigations.Clear();
             Phone.Errors.Clear();
@@ -145,11 +148,13 @@ namespace ElneTro.Tests
         /// <summary>
         /// Waits until each load the app started has ended, that is reached the validity check,
         /// asked to retry or showed the disabled notice, and nothing is left queued on the main
-        /// thread (where a Retry starts the next load).
+        /// thread (where a Retry starts the next load), and the shell runs no load (while one
+        /// runs, the app starts no other).
         /// </summary>
         public void WaitLoads()
         {
-            Assert.True(WaitFor(() => Phone.Main.Queued == 0 && Loads == Started("/app/isValid")
+            var loading = typeof(AppShell).GetField("isLoading", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            Assert.True(WaitFor(() => Phone.Main.Queued == 0 && !(bool)loading.GetValue(Shell) && Loads == Started("/app/isValid")
                 + Phone.Shown.Count(s => s.Title == "Error")
                 + Phone.ModalStack.Count(p => p is Views.NotificationPage && Text(p, "nTitle").StartsWith("Oh no!"))), "a load did not end");
         }
@@ -167,8 +172,9 @@ namespace ElneTro.Tests
         /// </summary>
         public T Shows<T>() where T : Page
         {
-            Assert.True(WaitFor(() => Phone.CurrentPage is T), $"{typeof(T).Name} is not shown but {Phone.OnMain(() => Phone.CurrentPage)?.GetType().Name}");
-            return (T)Phone.OnMain(() => Phone.CurrentPage);
+            T page = null;
+            Assert.True(WaitFor(() => (page = Phone.CurrentPage as T) != null), $"{typeof(T).Name} is not shown but {Phone.OnMain(() => Phone.CurrentPage)?.GetType().Name}");
+            return page;
         }
 
         /// <summary>
@@ -219,9 +225,14 @@ namespace ElneTro.Tests
         public void Dispose()
         {
             Phone.Stop();
+            CultureInfo.DefaultThreadCurrentCulture = null;
         }
 
-        int Started(string path)
+        /// <summary>
+        /// The requests for a path the app started during this run (a request an earlier run's app
+        /// started may reach the server later).
+        /// </summary>
+        public int Started(string path)
         {
             lock (started.Paths)
             {

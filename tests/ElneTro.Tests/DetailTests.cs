@@ -40,10 +40,13 @@ namespace ElneTro.Tests
         [Fact]
         public void DetailDialsMailsGuidesAndOpensTheLinks()
         {
-            using (var run = new AppRun(fix: AppRun.Atlanta))
+            using (var run = new AppRun(fix: AppRun.Atlanta, culture: "de-DE"))
             {
                 var page = OpenDetail(run, "96DUR-ATL");
                 var vm = (AboutDetailViewModel)page.BindingContext;
+                Assert.Equal(33.7812, Phone.OnMain(() => AppRun.Find<Map>(page, "mapView").Pins.Single().Position.Latitude));
+                AppRun.Run(vm.WebsiteLauncher, null);
+                AppRun.Run(vm.SocialLauncher, "www.youtube.com/c/durogrillexample");
                 AppRun.Run(vm.PhoneDialer, vm.Phone);
                 AppRun.Run(vm.EmailLauncher, vm.Email);
                 AppRun.Run(vm.NavigateTo, vm.Location);
@@ -56,6 +59,7 @@ namespace ElneTro.Tests
                 Assert.Contains("[Email] compose to midtown@duro.example.com subject Duro Grill Midtown", output);
                 Assert.Equal(2, output.Split('\n').Count(l => l.StartsWith("[Map] open 33.7812,-84.383")));
                 Assert.Contains("[Browser] open https://www.duro.example.com/midtown", output);
+                Assert.Empty(Phone.Errors);
             }
         }
 

@@ -31,6 +31,9 @@ namespace ElneTro.Tests
                 Assert.True(run.WaitFor(() => carousel.Position == next), "the carousel did not turn");
                 Phone.RunOnMain(() => AppRun.Invoke(home, "JalrozaLogo_Tapped"));
                 Assert.Contains("[Browser] open https://obnovel.com", run.Output);
+                run.Answer = (text, buttons) => text == "Alert!: Do you really want to exit?" ? "Yes" : null;
+                Phone.Back();
+                Assert.True(run.WaitFor(() => Phone.App == null), "the app did not end");
             }
         }
 

@@ -16,7 +16,7 @@ namespace ElneTro.Tests
         [Fact]
         public void MapPinsEveryLocationUnderOneCameraAndOpensTheDetailFromAnInfoWindow()
         {
-            using (var run = new AppRun(fix: AppRun.Atlanta))
+            using (var run = new AppRun(fix: AppRun.Atlanta, culture: "de-DE"))
             {
                 var page = OpenMap(run);
                 var map = AppRun.Find<Map>(page, "mapView");
@@ -27,6 +27,7 @@ namespace ElneTro.Tests
 
                 var pin = Phone.OnMain(() => map.Pins.Single(p => ((RemoteJson)p.Tag).Id == "96DUR-HOU"));
                 Assert.Equal("Duro Grill Heights", pin.Label);
+                Assert.Equal((29.79, -95.398), (pin.Position.Latitude, pin.Position.Longitude));
                 Phone.RunOnMain(() => map.SelectedPin = pin);
                 Assert.Equal("Tap bubble for more info", Phone.OnMain(() => page.Title));
 

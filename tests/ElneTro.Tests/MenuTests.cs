@@ -54,6 +54,9 @@ namespace ElneTro.Tests
                 Phone.Back();
                 Assert.True(run.WaitFor(() => Phone.Shown.Any(s => s.Text == "Alert!: Do you really want to exit?" && s.Answer == "No")));
                 run.Shows<MenuPage>();
+                run.Answer = (text, buttons) => "Yes";
+                Phone.Back();
+                Assert.True(run.WaitFor(() => Phone.App == null), "the app did not end");
             }
         }
     }

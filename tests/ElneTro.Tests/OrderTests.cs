@@ -29,9 +29,10 @@ namespace ElneTro.Tests
         [Fact]
         public void OrderTabOpensTheFavouritesSiteAndDineInFollowsDistance()
         {
-            using (var run = new AppRun(fix: AppRun.Atlanta))
+            using (var run = new AppRun(fix: AppRun.Atlanta, culture: "de-DE"))
             {
                 var web = OpenOrder(run);
+                Assert.Equal(1, Settings.LaunchNumTimes);
                 void Change(string url, string expected, string answer = null)
                 {
                     run.Answer = (text, buttons) => text.StartsWith("Question?") ? answer : null;
@@ -52,8 +53,17 @@ namespace ElneTro.Tests
             using (var run = new AppRun(fix: AppRun.Atlanta))
             {
                 var web = OpenOrder(run);
+                const string Notice = "[Alert] Duro Grill Main Street: Duro Grill Main Street at 15 Placeholder Road, Bozeman, MT will be used for this order.";
                 Phone.RunOnMain(() => web.Browse(Order + "checkout?restaurant_uid=R-1003&step=1"));
-                Assert.True(run.WaitFor(() => run.Output.Contains("[Alert] Duro Grill Main Street: Duro Grill Main Street at 15 Placeholder Road, Bozeman, MT will be used for this order.")));
+                Assert.True(run.WaitFor(() => run.Output.Contains(Notice)));
+
+                // Shown again on the next visit, with the restaurant id last in the address.
+                Phone.GoTo("//HomePage");
+                run.Shows<HomePage>();
+                Phone.GoTo("//OrderPage");
+                run.Shows<OrderPage>();
+                Phone.RunOnMain(() => web.Browse(Order + "checkout?step=1&restaurant_uid=R-1003"));
+                Assert.True(run.WaitFor(() => run.Output.Split(Notice).Length == 3), "no notice for the second checkout");
             }
         }
 

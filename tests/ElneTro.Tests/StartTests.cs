@@ -21,6 +21,7 @@ namespace ElneTro.Tests
             {
                 run.Shows<HomePage>();
                 Assert.True(run.WaitFor(() => Settings.HasRun && Phone.ModalStack.OfType<NotificationPage>().Any()));
+                Assert.Equal(1, run.Loads);
                 Assert.Equal(1, Settings.LaunchNumTimes);
                 Assert.NotEqual(new System.DateTime(1983, 7, 4), Settings.FirstRunDate);
                 Assert.StartsWith("[", Settings.SavedJson);
@@ -36,21 +37,19 @@ namespace ElneTro.Tests
         }
 
         [Fact]
-        public void DisabledGroupShowsTheNoticeWhoseCloseDoesNotGoBackToTheApp()
+        public void DisabledGroupShowsOneNoticeWhoseCloseEndsTheApp()
         {
             using (var run = new AppRun(group: "00OFF"))
             {
                 run.Shows<NotificationPage>();
                 run.WaitLoads();
-                var notice = Phone.CurrentPage;
-                var shown = Phone.ModalStack.Count;
+                var notice = Assert.Single(Phone.ModalStack);
                 Assert.StartsWith("Oh no!", AppRun.Text(notice, "nTitle"));
-                run.Close();
-                Phone.WaitIdle();
-                Assert.Same(notice, Phone.CurrentPage);
-                Assert.Equal(shown, Phone.ModalStack.Count);
                 Assert.False(Settings.HasRun);
-                Assert.DoesNotContain("GET /app/isValid", run.Requests);
+                Assert.Equal(0, run.Started("/app/isValid"));
+                run.Close();
+                Assert.Null(Phone.App);
+                Assert.Contains("[Process] kill", run.Output);
             }
         }
 
@@ -116,7 +115,8 @@ namespace ElneTro.Tests
         [Fact]
         public void PositionFallsBackToTheGeoIpOneThenToTheMockCitySheet()
         {
-            using (var run = new AppRun(fix: AppRun.Atlanta, seed: () => Permissions.Refuse = true))
+            // A decimal comma in the device's locale reads the geo-IP and saved positions the same.
+            using (var run = new AppRun(fix: AppRun.Atlanta, seed: () => Permissions.Refuse = true, culture: "de-DE"))
             {
                 run.Settle();
                 Assert.Equal("96DUR-AUS", Settings.PreferredLocation);

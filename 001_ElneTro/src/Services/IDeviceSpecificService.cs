@@ -9,5 +9,10 @@ namespace ElneTro.Services
         /// Clears the web views' cookies and stored data.
         /// </summary>
         void ClearCookies();
+
+        /// <summary>
+        /// Ends the app, as the user or the app's notice asks.
+        /// </summary>
+        void CloseApp();
     }
 }

@@ -2,6 +2,7 @@ using ElneTro.Models;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
@@ -47,7 +48,7 @@ namespace ElneTro.Services
             {
                 try
                 {
-                    var location = new Location(Convert.ToDouble(item.Lat), Convert.ToDouble(item.Lon));
+                    var location = new Location(Convert.ToDouble(item.Lat, CultureInfo.InvariantCulture), Convert.ToDouble(item.Lon, CultureInfo.InvariantCulture));
                     item.DistanceFromMe = Location.CalculateDistance(myLocation, location, DistanceUnits.Miles);
                 }
                 catch (Exception)
@@ -70,7 +71,7 @@ namespace ElneTro.Services
             try
             {
                 var coords = Settings.Location.Split(',');
-                return new Location(Convert.ToDouble(coords[0].Replace("Latitude: ", "")), Convert.ToDouble(coords[1].Replace("Longitude: ", "")));
+                return new Location(Convert.ToDouble(coords[0].Replace("Latitude: ", ""), CultureInfo.InvariantCulture), Convert.ToDouble(coords[1].Replace("Longitude: ", ""), CultureInfo.InvariantCulture));
             }
             catch (Exception)
             {

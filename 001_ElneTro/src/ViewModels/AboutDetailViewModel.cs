@@ -5,6 +5,7 @@ using Plugin.StoreReview;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
@@ -83,8 +84,8 @@ namespace ElneTro.ViewModels
 
         public void OnAppearing()
         {
-            var lat = Convert.ToDouble(Location.Split(',')[0]);
-            var lon = Convert.ToDouble(Location.Split(',')[1]);
+            var lat = Convert.ToDouble(Location.Split(',')[0], CultureInfo.InvariantCulture);
+            var lon = Convert.ToDouble(Location.Split(',')[1], CultureInfo.InvariantCulture);
 
             var pin = new Pin()
             {
@@ -125,8 +126,8 @@ namespace ElneTro.ViewModels
                     return;
                 }
 
-                var lat = Convert.ToDouble(Location.Split(',')[0]);
-                var lon = Convert.ToDouble(Location.Split(',')[1]);
+                var lat = Convert.ToDouble(Location.Split(',')[0], CultureInfo.InvariantCulture);
+                var lon = Convert.ToDouble(Location.Split(',')[1], CultureInfo.InvariantCulture);
 
                 // Delays the camera move by half a second, presumably so the map has its pin
                 // before it centers; mx returns false, so it runs only once.
@@ -407,7 +408,7 @@ namespace ElneTro.ViewModels
 
                     foreach (var ri in LocationInfo)
                     {
-                        positions.Add(new Position(Convert.ToDouble(ri.Lat), Convert.ToDouble(ri.Lon)));
+                        positions.Add(new Position(Convert.ToDouble(ri.Lat, CultureInfo.InvariantCulture), Convert.ToDouble(ri.Lon, CultureInfo.InvariantCulture)));
                     }
 
                     // Bounds.FromPositions needs at least one position; an empty LocationInfo
@@ -421,7 +422,7 @@ namespace ElneTro.ViewModels
                     var coords = Location.Split(',');
 
                     // Zoom level 13 around the single location.
-                    var cameraPosition = new CameraPosition(new Position(Convert.ToDouble(coords[0]), Convert.ToDouble(coords[1])), 13);
+                    var cameraPosition = new CameraPosition(new Position(Convert.ToDouble(coords[0], CultureInfo.InvariantCulture), Convert.ToDouble(coords[1], CultureInfo.InvariantCulture)), 13);
 
                     return CameraUpdateFactory.NewCameraPosition(cameraPosition);
                 }
@@ -434,7 +435,7 @@ namespace ElneTro.ViewModels
             try
             {
                 var coords = locGpsCords.Split(',');
-                var location = new Xamarin.Essentials.Location(Convert.ToDouble(coords[0]), Convert.ToDouble(coords[1]));
+                var location = new Xamarin.Essentials.Location(Convert.ToDouble(coords[0], CultureInfo.InvariantCulture), Convert.ToDouble(coords[1], CultureInfo.InvariantCulture));
                 var options = new MapLaunchOptions { Name = Address, NavigationMode = NavigationMode.Driving };
 
                 await Xamarin.Essentials.Map.OpenAsync(location, options);
@@ -463,13 +464,28 @@ namespace ElneTro.ViewModels
 
         public async void OpenWebsite(string webSite)
         {
-            // No catch here: a null or non-absolute address throws out of an async void method.
-            await Browser.OpenAsync(new Uri(webSite), BrowserLaunchMode.SystemPreferred);
+            // A null or non-absolute address throws in the Uri constructor; the catch keeps it from
+            // leaving this async void method, so nothing opens.
+            try
+            {
+                await Browser.OpenAsync(new Uri(webSite), BrowserLaunchMode.SystemPreferred);
+            }
+            catch (Exception ex)
+            {
+
+            }
         }
 
         public async void OpenSocial(string social)
         {
-            await Browser.OpenAsync(new Uri(social), BrowserLaunchMode.SystemPreferred);
+            try
+            {
+                await Browser.OpenAsync(new Uri(social), BrowserLaunchMode.SystemPreferred);
+            }
+            catch (Exception ex)
+            {
+
+            }
         }
 
         public async void OpenEmail(string emailAddress)

@@ -149,7 +149,8 @@ namespace ElneTro.ViewModels
                 }
                 var sorted = items.OrderBy(i => i.DistanceFromMe);
 
-                if (Settings.PreferredLocation != "")
+                // A saved location missing from the list adds nothing.
+                if (Settings.PreferredLocation != "" && preffered.Count() > 0)
                 {
                     // The saved location goes on top whatever its distance.
                     LocationInfo.Add(preffered.FirstOrDefault());
@@ -243,7 +244,9 @@ namespace ElneTro.ViewModels
                 {
                     if (!AutoNavigated)
                     {
-                        await Shell.Current.Navigation.PushAsync(new TeamBrowserPage(preffered.FirstOrDefault().Id, preffered.FirstOrDefault().LocationName));
+                        // The one location is in preffered, or in items when another is saved.
+                        var single = preffered.FirstOrDefault() ?? items.FirstOrDefault();
+                        await Shell.Current.Navigation.PushAsync(new TeamBrowserPage(single.Id, single.LocationName));
                         AutoNavigated = true;
                     }
                 }

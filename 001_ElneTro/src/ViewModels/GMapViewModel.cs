@@ -3,6 +3,7 @@ using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Xamarin.Forms;
@@ -67,7 +68,7 @@ namespace ElneTro.ViewModels
                 var pin = new Pin()
                 {
                     Label = item.LocationName,
-                    Position = new Position(Convert.ToDouble(item.Lat), Convert.ToDouble(item.Lon)),
+                    Position = new Position(Convert.ToDouble(item.Lat, CultureInfo.InvariantCulture), Convert.ToDouble(item.Lon, CultureInfo.InvariantCulture)),
                     Type = PinType.Place,
                     Tag = item
                 };

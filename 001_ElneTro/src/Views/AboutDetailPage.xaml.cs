@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Xamarin.Forms;
 using ElneTro.ViewModels;
 using ElneTro.Services;
@@ -70,7 +71,7 @@ namespace ElneTro.Views
             
             AboutDetailViewModel viewmodel = BindingContext as AboutDetailViewModel;
             string[] temp = viewmodel.Location.Split(',');
-            Xamarin.Essentials.Location loc = new Xamarin.Essentials.Location(Convert.ToDouble(temp[0]), Convert.ToDouble(temp[1]));
+            Xamarin.Essentials.Location loc = new Xamarin.Essentials.Location(Convert.ToDouble(temp[0], CultureInfo.InvariantCulture), Convert.ToDouble(temp[1], CultureInfo.InvariantCulture));
             NavigateTo(viewmodel.Name, loc);
         }
         private async void GoBack(object sender, EventArgs e)

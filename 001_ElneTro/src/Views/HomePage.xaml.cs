@@ -1,3 +1,4 @@
+using ElneTro.Services;
 using ElneTro.ViewModels;
 using System;
 using System.Linq;
@@ -95,9 +96,11 @@ namespace ElneTro.Views
                     isScrolling = true;
                     Device.StartTimer(TimeSpan.FromSeconds(7), () =>
                     {
-                        while(Shell.Current.CurrentPage == null)
+                        // Sleeping here would hold the main thread that shows the page: the next tick
+                        // tries again.
+                        if (Shell.Current.CurrentPage == null)
                         {
-                            System.Threading.Thread.Sleep(1000);//Wait a bit before retry
+                            return true;
                         }
                         // Returning false stops the timer once another page is shown. Clearing the
                         // flag lets the next OnAppearing restart it.
@@ -128,8 +131,7 @@ namespace ElneTro.Views
 
                 if (action)
                 {
-                    System.Diagnostics.Process.GetCurrentProcess().CloseMainWindow();
-                    System.Diagnostics.Process.GetCurrentProcess().Close();
+                    DependencyService.Get<IDeviceSpecificService>()?.CloseApp();
                 }
             });
             // Returning true cancels the default back navigation. Exiting happens only if the user

@@ -1,5 +1,7 @@
+using ElneTro.Services;
 using ElneTro.ViewModels;
 using System;
+using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -70,9 +72,7 @@ namespace ElneTro.Views
                     var answer = await DisplayAlert("Alert!", "Do you really want to exit?", "Yes", "No");
                     if (answer)
                     {
-                        var process = System.Diagnostics.Process.GetCurrentProcess();
-                        process.CloseMainWindow();
-                        process.Close();
+                        DependencyService.Get<IDeviceSpecificService>()?.CloseApp();
                     }
                 });
 
@@ -83,7 +83,13 @@ namespace ElneTro.Views
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
-            Navigation.PopAsync();
+            // In a later turn and only while this page is on top: a page pushed over it is on top
+            // once the push is done, and after back this page is gone.
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                if (Navigation.NavigationStack.LastOrDefault() == this)
+                    Navigation.PopAsync();
+            });
         }
 
         private void menuWebView_Navigating(object sender, WebNavigatingEventArgs e)

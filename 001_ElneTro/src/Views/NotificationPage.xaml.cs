@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using ElneTro.Services;
 using Plugin.FirebasePushNotification;
 using System.Diagnostics;
 using Xamarin.Essentials;
@@ -55,8 +56,7 @@ namespace ElneTro.Views
             // close path.
             if (nTitle.Text == "Oh no!\n\nAll locations of this restaurant are disabled.")
             {
-                Process.GetCurrentProcess().CloseMainWindow();
-                Process.GetCurrentProcess().Close();
+                DependencyService.Get<IDeviceSpecificService>()?.CloseApp();
             }
             else
             {

@@ -4,6 +4,7 @@ using ElneTro.Services;
 using Newtonsoft.Json;
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
@@ -63,8 +64,8 @@ namespace ElneTro.Views
                 // A null value is ignored, so the page keeps whatever URL it had before.
                 if (value != null)
                 {
-                    //Set the url to the page
-                    loadedURL = "https://" + value + "?dine_in&fromApp";
+                    //Set the url to the page, after the address's own query if it has one
+                    loadedURL = "https://" + value + (value.Contains("?") ? "&" : "?") + "dine_in&fromApp";
                     //If the webview exists, set the url
                     if (orderWebView != null)
                     {
@@ -167,8 +168,8 @@ namespace ElneTro.Views
                                 //If the url contains the checkout page
                                 if (!hasShown && CurrentUrl.Contains("checkout"))
                                 {
-                                    //Get our restUID
-                                    string restUId = Regex.Matches(CurrentUrl, @"(restaurant_uid=(.*?)&)")[0].Value.Replace("restaurant_uid=", "");
+                                    //Get our restUID, which may be the last parameter or missing
+                                    string restUId = Regex.Match(CurrentUrl, @"(restaurant_uid=(.*?)(&|$))").Value.Replace("restaurant_uid=", "");
                                     restUId = restUId.Replace("&", "");
                                     //Determine where to get the object for name, address, etc...
                                     foreach (RemoteJson location in locations)
@@ -242,7 +243,7 @@ namespace ElneTro.Views
         protected override bool OnBackButtonPressed()
         {
             // Back moves through web history first; at the root, the guest is asked before the
-            // process is closed. Returning true in both cases stops Shell from popping the page.
+            // app is closed. Returning true in both cases stops Shell from popping the page.
             if (orderWebView.CanGoBack)
             {
                 orderWebView.GoBack();
@@ -256,9 +257,7 @@ namespace ElneTro.Views
                     //Alert
                     if (await DisplayAlert("Alert!", "Do you really want to exit?", "Yes", "No"))
                     {
-                        var process = Process.GetCurrentProcess();
-                        process.CloseMainWindow();
-                        process.Close();
+                        DependencyService.Get<IDeviceSpecificService>()?.CloseApp();
                     }
                 });
                 return true;
@@ -318,7 +317,7 @@ namespace ElneTro.Views
                             if (loc.OrderUrl == url && loc.CanDineIn)
                             {
                                 //Call the function to get our current location in the app shell
-                                AppShell shell = new AppShell();
+                                AppShell shell = (AppShell)Shell.Current;
                                 if (!await shell.GetLocation())
                                 {
                                     throw new Exception("updateLod is false");
@@ -339,7 +338,7 @@ namespace ElneTro.Views
                                 }
 
                                 //Get the locations
-                                Xamarin.Essentials.Location location1 = new Xamarin.Essentials.Location(Convert.ToDouble(currLoc[0].Replace("Latitude: ", "")), Convert.ToDouble(currLoc[1].Replace("Longitude: ", "")));
+                                Xamarin.Essentials.Location location1 = new Xamarin.Essentials.Location(Convert.ToDouble(currLoc[0].Replace("Latitude: ", ""), CultureInfo.InvariantCulture), Convert.ToDouble(currLoc[1].Replace("Longitude: ", ""), CultureInfo.InvariantCulture));
 
                                 string combinedLongLat = loc.Location;
                                 if (string.IsNullOrEmpty(combinedLongLat))
@@ -353,7 +352,7 @@ namespace ElneTro.Views
                                 {
                                     throw new Exception("mgps is 0");
                                 }
-                                Xamarin.Essentials.Location location2 = new Xamarin.Essentials.Location(Convert.ToDouble(m_GPS[0]), Convert.ToDouble(m_GPS[1]));
+                                Xamarin.Essentials.Location location2 = new Xamarin.Essentials.Location(Convert.ToDouble(m_GPS[0], CultureInfo.InvariantCulture), Convert.ToDouble(m_GPS[1], CultureInfo.InvariantCulture));
 
                                 double distance = Xamarin.Essentials.Location.CalculateDistance(location1, location2, DistanceUnits.Miles);
 

@@ -1,4 +1,5 @@
 using ElneTro.ViewModels;
+using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -8,19 +9,25 @@ namespace ElneTro.Views
     public partial class PrivacyPage : ContentPage
     {
         /// <summary>
-        /// Popping the page here means any way of leaving it, such as the back button, a tab switch
-        /// or another page being pushed over it, also removes it from the navigation stack. Because
-        /// of this the page never stays in the stack behind other pages.
+        /// Popping the page here means that leaving it while it stays on top, such as by a tab
+        /// switch, also removes it from the navigation stack. After the back button it is already
+        /// gone, and a page pushed over it is on top once the push is done, so then nothing is
+        /// popped.
         /// </summary>
         protected override void OnDisappearing()
         {
             // The base handler runs before the pop is requested, so the page's own disappearing
             // handling happens first.
             base.OnDisappearing();
-            // PopAsync removes the page that is on top of the navigation stack when the call runs.
-            // The returned task is not awaited, so this method returns before the pop has
-            // finished, and any exception from the pop is not seen here.
-            Navigation.PopAsync();
+            // PopAsync removes the page that is on top of the navigation stack when the call runs,
+            // so it is called in a later turn, after a push has put its page on top, and only while
+            // that is still this page. The returned task is not awaited, so any exception from the
+            // pop is not seen here.
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                if (Navigation.NavigationStack.LastOrDefault() == this)
+                    Navigation.PopAsync();
+            });
         }
 
         /// <summary>

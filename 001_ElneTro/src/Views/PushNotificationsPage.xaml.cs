@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using ElneTro.ViewModels;
 using Plugin.FirebasePushNotification;
 using Xamarin.Forms;
@@ -51,7 +52,13 @@ namespace ElneTro.Views
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
-            Navigation.PopAsync();
+            // In a later turn and only while this page is on top: a page pushed over it is on top
+            // once the push is done, and after back this page is gone.
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                if (Navigation.NavigationStack.LastOrDefault() == this)
+                    Navigation.PopAsync();
+            });
         }
 
         void Notification_OnChanged(object sender, ToggledEventArgs e)

@@ -27,5 +27,13 @@ namespace ElneTro.Droid.CustomRenderers
 
             }
         }
+
+        /// <summary>
+        /// Closing the main window does not end an Android app, so its process is ended.
+        /// </summary>
+        public void CloseApp()
+        {
+            Android.OS.Process.KillProcess(Android.OS.Process.MyPid());
+        }
     }
 }
