@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using ElneTro.Services;
 using Plugin.FirebasePushNotification;
-using System.Diagnostics;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

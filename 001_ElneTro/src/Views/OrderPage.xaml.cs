@@ -3,7 +3,6 @@ using ElneTro.Models;
 using ElneTro.Services;
 using Newtonsoft.Json;
 using System;
-using System.Diagnostics;
 using System.Globalization;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
