@@ -15,6 +15,7 @@ namespace ElneTro.Platform
         private readonly BlockingCollection<(SendOrPostCallback Callback, object State)> queue =
             new BlockingCollection<(SendOrPostCallback, object)>();
 
+        private readonly ManualResetEventSlim ended = new ManualResetEventSlim();
         private int busy;
         private volatile bool quit;
 
@@ -104,7 +105,9 @@ namespace ElneTro.Platform
                         done.Set();
                     }
                 }, null);
-                done.Wait();
+                // A loop that has quit runs no more items (the app's process has ended): the
+                // caller goes on without it.
+                WaitHandle.WaitAny(new[] { done.WaitHandle, ended.WaitHandle });
             }
 
             if (error != null)
@@ -125,7 +128,7 @@ namespace ElneTro.Platform
             {
                 if (quit)
                 {
-                    return;
+                    break;
                 }
 
                 Volatile.Write(ref busy, 1);
@@ -143,6 +146,8 @@ namespace ElneTro.Platform
                     Volatile.Write(ref busy, 0);
                 }
             }
+
+            ended.Set();
         }
     }
 }
