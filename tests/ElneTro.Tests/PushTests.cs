@@ -43,6 +43,23 @@ namespace ElneTro.Tests
         }
 
         [Fact]
+        public void APushReceivedOnThePrivacyPageLeavesItsNoticeOpen()
+        {
+            using (var run = new AppRun(fix: AppRun.Atlanta))
+            {
+                run.Settle();
+                _ = Phone.GoTo("//AccountPage");
+                var account = run.Shows<AccountPage>();
+                Phone.RunOnMain(() => AppRun.Invoke(account, "PrivacyClicked"));
+                run.Shows<PrivacyPage>();
+                CrossFirebasePushNotification.Current.ReceiveNotification(Deal);
+                run.Shows<NotificationPage>();
+                Phone.WaitIdle();
+                Assert.IsType<NotificationPage>(Phone.CurrentPage);
+            }
+        }
+
+        [Fact]
         public void AnOpenedPushShowsThePageOnlyWhenItCarriesMoreThanOneEntry()
         {
             using (var run = new AppRun(fix: AppRun.Atlanta))

@@ -83,11 +83,12 @@ namespace ElneTro.Views
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
-            // In a later turn and only while this page is on top: a page pushed over it is on top
-            // once the push is done, and after back this page is gone.
+            // In a later turn and only while this page is on top with no modal page shown: a page
+            // pushed over it is on top once the push is done, after back this page is gone, and
+            // with a modal notice shown the pop would close that notice.
             Device.BeginInvokeOnMainThread(() =>
             {
-                if (Navigation.NavigationStack.LastOrDefault() == this)
+                if (Navigation.NavigationStack.LastOrDefault() == this && Navigation.ModalStack.Count == 0)
                     Navigation.PopAsync();
             });
         }

@@ -12,7 +12,7 @@ namespace ElneTro.Views
         /// Popping the page here means that leaving it while it stays on top, such as by a tab
         /// switch, also removes it from the navigation stack. After the back button it is already
         /// gone, and a page pushed over it is on top once the push is done, so then nothing is
-        /// popped.
+        /// popped; nor while a modal page, such as a notice, is shown over it.
         /// </summary>
         protected override void OnDisappearing()
         {
@@ -21,11 +21,11 @@ namespace ElneTro.Views
             base.OnDisappearing();
             // PopAsync removes the page that is on top of the navigation stack when the call runs,
             // so it is called in a later turn, after a push has put its page on top, and only while
-            // that is still this page. The returned task is not awaited, so any exception from the
-            // pop is not seen here.
+            // that is still this page and no modal page is shown, which it would close instead. The
+            // returned task is not awaited, so any exception from the pop is not seen here.
             Device.BeginInvokeOnMainThread(() =>
             {
-                if (Navigation.NavigationStack.LastOrDefault() == this)
+                if (Navigation.NavigationStack.LastOrDefault() == this && Navigation.ModalStack.Count == 0)
                     Navigation.PopAsync();
             });
         }
