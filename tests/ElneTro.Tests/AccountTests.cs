@@ -9,7 +9,7 @@ using Xunit;
 namespace ElneTro.Tests
 {
     /// <summary>
-    /// Job 14: the Account tab (AccountPage): tiles, "Join Our Team" where a location hires, the
+    /// The Account tab (AccountPage): tiles, "Join Our Team" where a location hires, the
     /// version and the five taps; and the five-tap window.
     /// </summary>
     public class AccountTests

@@ -9,7 +9,7 @@ using Xunit;
 namespace ElneTro.Tests
 {
     /// <summary>
-    /// Jobs 10 and 11: the Deals tab (DealsPage) and a deal's detail (DealsDetailPage).
+    /// The Deals tab (DealsPage) and a deal's detail (DealsDetailPage).
     /// </summary>
     public class DealsTests
     {

@@ -11,7 +11,7 @@ using Map = Xamarin.Forms.GoogleMaps.Map;
 namespace ElneTro.Tests
 {
     /// <summary>
-    /// Job 9: a location's detail page (AboutDetailPage), its launchers, favourite, menu and order.
+    /// A location's detail page (AboutDetailPage), its launchers, favourite, menu and order.
     /// </summary>
     public class DetailTests
     {

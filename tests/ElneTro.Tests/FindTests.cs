@@ -9,7 +9,7 @@ using Xunit;
 namespace ElneTro.Tests
 {
     /// <summary>
-    /// Job 7: the Find tab (AboutPage): the location list, its hint, its taps and the map button.
+    /// The Find tab (AboutPage): the location list, its hint, its taps and the map button.
     /// </summary>
     public class FindTests
     {

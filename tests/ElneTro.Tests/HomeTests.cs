@@ -11,7 +11,7 @@ using Xunit;
 namespace ElneTro.Tests
 {
     /// <summary>
-    /// Job 6: the home page: the carousel, the logo link and the rate-the-app prompt.
+    /// The home page: the carousel, the logo link and the rate-the-app prompt.
     /// </summary>
     public class HomeTests
     {

@@ -9,7 +9,7 @@ using Xunit;
 namespace ElneTro.Tests
 {
     /// <summary>
-    /// Job 8: the map of all locations (GMapPage) and its city search.
+    /// The map of all locations (GMapPage) and its city search.
     /// </summary>
     public class MapTests
     {

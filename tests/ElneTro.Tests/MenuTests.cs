@@ -7,7 +7,7 @@ using Xunit;
 namespace ElneTro.Tests
 {
     /// <summary>
-    /// Job 13: the menu page (MenuPage), its menu site, ChangeMenuUrl, SentUrl and back.
+    /// The menu page (MenuPage), its menu site, ChangeMenuUrl, SentUrl and back.
     /// </summary>
     public class MenuTests
     {

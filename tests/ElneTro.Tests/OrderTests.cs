@@ -9,7 +9,7 @@ using Xunit;
 namespace ElneTro.Tests
 {
     /// <summary>
-    /// Job 12: the Order tab (OrderPage), its order site, checkout notice, styles, close button,
+    /// The Order tab (OrderPage), its order site, checkout notice, styles, close button,
     /// back and the restaurant:// link; and the dine-in choice by distance.
     /// </summary>
     public class OrderTests

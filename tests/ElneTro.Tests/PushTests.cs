@@ -10,7 +10,7 @@ using Xunit;
 namespace ElneTro.Tests
 {
     /// <summary>
-    /// Jobs 4-5: push notifications received or opened, the token reports, and the NotificationPage.
+    /// Push notifications received or opened, the token reports, and the NotificationPage.
     /// </summary>
     public class PushTests
     {

@@ -9,7 +9,7 @@ using Xunit;
 namespace ElneTro.Tests
 {
     /// <summary>
-    /// Jobs 16 to 19: the Privacy, Push Notifications and Personal Settings pages the Account tiles
+    /// The Privacy, Push Notifications and Personal Settings pages the Account tiles
     /// open, and the Login page.
     /// </summary>
     public class SettingsPagesTests

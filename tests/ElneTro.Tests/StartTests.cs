@@ -9,7 +9,7 @@ using Xunit;
 namespace ElneTro.Tests
 {
     /// <summary>
-    /// Jobs 1-3: the start from App to the first load, the disabled group and the retry prompts,
+    /// The start from App to the first load, the disabled group and the retry prompts,
     /// the reloads on reconnect and resume; and the rules of the load.
     /// </summary>
     public class StartTests

@@ -9,7 +9,7 @@ using Xunit;
 namespace ElneTro.Tests
 {
     /// <summary>
-    /// Job 15: the Team page (TeamPage): hiring locations, favourite first, each opening its jobs
+    /// The Team page (TeamPage): hiring locations, favourite first, each opening its jobs
     /// site (TeamBrowserPage) with a spinner while it loads, and back.
     /// </summary>
     public class TeamTests
