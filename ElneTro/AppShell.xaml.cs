@@ -8,6 +8,7 @@ using Plugin.FirebasePushNotification;
 using Plugin.Geolocator;
 using Plugin.Settings;
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
@@ -106,11 +107,10 @@ namespace ElneTro
                 SendTokenID(p.Token); 
             };
             CrossFirebasePushNotification.Current.OnNotificationOpened += async (s, p) => {
-              var pp = new FirebasePushNotificationDataEventArgs(p.Data);
                 // A tapped notification shows the page only when it carries more than one data
                 // entry, such as a title and a body.
                 if (p.Data.Count > 1)
-                    await NotificationWhileAppOpen(this, pp);
+                    await NotificationWhileAppOpen(this, new FirebasePushNotificationDataEventArgs(p.Data));
             };
         }
 
@@ -228,12 +228,12 @@ namespace ElneTro
                 // by the ASCII key bytes, all Base64-encoded.
                 var time = BitConverter.GetBytes(DateTime.UtcNow.ToBinary());
                 var key = System.Text.Encoding.ASCII.GetBytes("YOUR_TOKEN_KEY");
-                string token3 = Convert.ToBase64String(time.Concat(key).ToArray());
+                string bearer = Convert.ToBase64String(time.Concat(key).ToArray());
 
                 using (var httpClient = new System.Net.Http.HttpClient(new ModernHttpClient.NativeMessageHandler())) {
                     httpClient.BaseAddress = new Uri(App.BackendUrl);
                     httpClient.DefaultRequestHeaders.Accept.Clear();
-                    httpClient.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token3);
+                    httpClient.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", bearer);
                     httpClient.DefaultRequestHeaders.Accept.Add(new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue("application/json"));
                     var content = new System.Net.Http.StringContent(JsonConvert.SerializeObject(cfi), System.Text.Encoding.UTF8, "application/json");
                     var response = await httpClient.PostAsync("/app/tokenidpost.php", content);
@@ -298,7 +298,7 @@ namespace ElneTro
                 var jsons = await GetCachedData();
                 if(jsons.Count() != 0 && imageUrls != null)
                 {
-                    imageUrls = jsons.ToArray()[0].OrgAppImgUrls;
+                    imageUrls = jsons[0].OrgAppImgUrls;
                 }
 
                 // This is null when the request or parse fails. The location steps below still run
@@ -310,7 +310,7 @@ namespace ElneTro
                     // here skips every later step.
                     if(items.Count() != 0 && items[0].Id == "Disabled")
                     {
-                        var page = new NotificationPage(new FirebasePushNotificationDataEventArgs( new System.Collections.Generic.Dictionary<string, object>
+                        var page = new NotificationPage(new FirebasePushNotificationDataEventArgs( new Dictionary<string, object>
                         {
                             {"title", "Oh no!\n\nAll locations of this restaurant are disabled." },
                             {"body", "All locations of this restaurant are disabled.\n\nPlease contact the restaurant and inform them you wish to place an order via the mobile app. We apologize for any inconvenience this may cause.\n\nThe application will close after you close this page." }
@@ -332,7 +332,7 @@ namespace ElneTro
                     }
 
                     // Image URLs are taken from the first entry only.
-                    imageUrls = items.ToArray()[0].OrgAppImgUrls;
+                    imageUrls = items[0].OrgAppImgUrls;
 
                     if(imageUrls != null)
                     {
@@ -408,7 +408,7 @@ namespace ElneTro
         /// </summary>
         /// <param name="remoteJsons"></param>
         /// <returns></returns>
-        private bool IsValidFavorite(System.Collections.Generic.List<RemoteJson> remoteJsons)
+        private bool IsValidFavorite(List<RemoteJson> remoteJsons)
         {
             foreach(var json in remoteJsons)
             {
@@ -475,15 +475,15 @@ namespace ElneTro
         /// <summary>
         /// If we don't have an internet connection, get the last JSON we loaded
         /// </summary>
-        public static async Task<System.Collections.Generic.List<RemoteJson>> GetCachedData()
+        public static async Task<List<RemoteJson>> GetCachedData()
         {
-            System.Collections.Generic.List<RemoteJson> result = new System.Collections.Generic.List<RemoteJson>();
+            List<RemoteJson> result = new List<RemoteJson>();
 
             // When nothing has been saved, this returns an empty list, not null.
             if (string.IsNullOrEmpty(Settings.SavedJson))
                 return result;
 
-            result = JsonConvert.DeserializeObject<System.Collections.Generic.List<RemoteJson>>(Settings.SavedJson);
+            result = JsonConvert.DeserializeObject<List<RemoteJson>>(Settings.SavedJson);
             return result;
         }
 
@@ -492,17 +492,17 @@ namespace ElneTro
         /// </summary>
         /// <param name="url"></param>
         /// <returns></returns>
-        public static async Task<System.Collections.Generic.List<RemoteJson>> HttpGetForJson (string url)
+        public static async Task<List<RemoteJson>> HttpGetForJson (string url)
         {
             using (var httpClient = new System.Net.Http.HttpClient(new ModernHttpClient.NativeMessageHandler()))
             {
-                System.Collections.Generic.List<RemoteJson> result = null;
+                List<RemoteJson> result = null;
 
                 try {
                     using (var response = await httpClient.GetAsync(new Uri(url))) {
                         using (var content = response.Content) {
                             var str = await content.ReadAsStringAsync();
-                            result = JsonConvert.DeserializeObject<System.Collections.Generic.List<RemoteJson>>(str);
+                            result = JsonConvert.DeserializeObject<List<RemoteJson>>(str);
                             // The body is saved only after it parses, including "[]". The status
                             // code is not checked.
                             Settings.SavedJson = str;
@@ -511,7 +511,7 @@ namespace ElneTro
                             if (str == "[]")
                             {
                                 // LoadData looks for this exact Id, so both places must match.
-                                return new System.Collections.Generic.List<RemoteJson>
+                                return new List<RemoteJson>
                                 {
                                     new RemoteJson{ Id = "Disabled" }
                                 };
@@ -659,7 +659,7 @@ namespace ElneTro
                     // The notice is shown only when there was more than one location to choose
                     // from.
                     if (r.Count() > 1) {
-                        var args = new FirebasePushNotificationDataEventArgs(new System.Collections.Generic.Dictionary<string, object>
+                        var args = new FirebasePushNotificationDataEventArgs(new Dictionary<string, object>
                         {
                             { "title", "Your favorite location has been set to " + r.ToArray()[0].LocationName },
                             { "body", r.ToArray()[0].LocationName + " has been set as your favorite location because it is the closest location to you.\n\nIf this is not the location you wish to order from, change your favorite location on the FIND page."}
