@@ -130,8 +130,8 @@ namespace ElneTro.ViewModels
                 var lon = Convert.ToDouble(Location.Split(',')[1], CultureInfo.InvariantCulture);
 
                 // Delays the camera move by half a second, presumably so the map has its pin
-                // before it centers; mx returns false, so it runs only once.
-                Device.StartTimer(TimeSpan.FromMilliseconds(500), mx);
+                // before it centers; MoveCameraToPin returns false, so it runs only once.
+                Device.StartTimer(TimeSpan.FromMilliseconds(500), MoveCameraToPin);
 
             }
             catch (Exception ex)
@@ -140,7 +140,7 @@ namespace ElneTro.ViewModels
             }
         }
 
-        private bool mx()
+        private bool MoveCameraToPin()
         {
             try
             {
@@ -168,7 +168,7 @@ namespace ElneTro.ViewModels
 
 
             DaysOfWeek day;
-            var today = System.DateTime.Now.DayOfWeek;
+            var today = DateTime.Now.DayOfWeek;
 
             bool highlight = false;
             HoursOfOpp.Clear();
@@ -191,13 +191,12 @@ namespace ElneTro.ViewModels
                     // empty entry, or one holding only spaces, shows as "Closed".
                     var trimChars = new[] { '*', ' ', '\'' };
 
-                    var HoursOfObject = new HoursOf
+                    HoursOfOpp.Add(new HoursOf
                     {
                         Day = day.ToString(),
                         Hours = string.IsNullOrWhiteSpace(item) ? "Closed" : item.Trim(trimChars),
                         IsToday = highlight
-                    };
-                    HoursOfOpp.Add(HoursOfObject);
+                    });
 
                 }
             }
@@ -401,8 +400,7 @@ namespace ElneTro.ViewModels
                 // calling thread until the load finishes.
                 if (Location == null)
                 {
-                    var x = ExecuteLocationLoadCommand(false);
-                    x.Wait();
+                    ExecuteLocationLoadCommand(false).Wait();
 
                     var positions = new List<Position>();
 

@@ -30,10 +30,10 @@ namespace ElneTro.ViewModels
         {
             IsBusy = true;
 
-            var toast = new ToastConfig("Click the locations for more information!") { BackgroundColor = Color.WhiteSmoke, Duration = TimeSpan.FromSeconds(2), Position = ToastPosition.Top, MessageTextColor = Color.Black, Action = new ToastAction() { Text = "Hide", TextColor = Color.Red, Action = HideStuff } };
+            var toast = new ToastConfig("Click the locations for more information!") { BackgroundColor = Color.WhiteSmoke, Duration = TimeSpan.FromSeconds(2), Position = ToastPosition.Top, MessageTextColor = Color.Black, Action = new ToastAction() { Text = "Hide", TextColor = Color.Red, Action = HideHint } };
             // hideTime starts at DateTime.MinValue and is kept only in memory, so the toast shows
             // on the first appearance of each new view model.
-            var elapsedTimeSpan = System.DateTime.Now - hideTime;
+            var elapsedTimeSpan = DateTime.Now - hideTime;
 
             // After Hide is tapped, the toast stays hidden for 30 days; it is never shown when
             // there is only one location.
@@ -44,9 +44,9 @@ namespace ElneTro.ViewModels
 
         }
 
-        private void HideStuff()
+        private void HideHint()
         {
-            hideTime = System.DateTime.Now;
+            hideTime = DateTime.Now;
         }
 
         async void OnMenuItemSelected(RemoteJson remoteJson)

@@ -11,11 +11,11 @@ namespace ElneTro.ViewModels
             {
                 // Blocks on the fetch via Result each time the property is read; true if any
                 // location enables hiring.
-                var rj = RemoteDataStore.GetAsync(true);
+                var locations = RemoteDataStore.GetAsync(true);
 
-                foreach (var j in rj.Result)
+                foreach (var location in locations.Result)
                 {
-                    if (j.IsHiringEnabled)
+                    if (location.IsHiringEnabled)
                         return true;
                 }
                 return false;

@@ -38,11 +38,11 @@ namespace ElneTro.ViewModels
         string validcombined = null;
         public ObservableCollection<CouponCodes> CouponCodes { get => this.couponCodes; }
         int _rowHeight;
-        public Xamarin.Forms.Command<string> PromoCodeTapped { get; }
+        public Command<string> PromoCodeTapped { get; }
         public string Id { get; set; }
         public DealsDetailViewModel()
         {
-            PromoCodeTapped = new Xamarin.Forms.Command<string>(TappedPromoCode);
+            PromoCodeTapped = new Command<string>(TappedPromoCode);
         }
         /// <summary>
         /// Bound to a code's tap. It copies the code and confirms with a short toast.
@@ -149,10 +149,10 @@ namespace ElneTro.ViewModels
                     {
                         // Each id costs a separate store lookup. For ids "a,b", combined becomes
                         // "NameA, NameB".
-                        var temp = vc.Value.Split(',');
+                        var locationIds = vc.Value.Split(',');
                         string combined = string.Empty;
 
-                        foreach (var item in temp)
+                        foreach (var item in locationIds)
                         {
                             remJson = await RemoteDataStore.GetAsync(item);
                             if (string.IsNullOrEmpty(combined))

@@ -19,7 +19,7 @@ namespace ElneTro.ViewModels
             Title = "Select a deal for more information"; //Instructions for users
         }
 
-        void HideStuff()
+        void HideHint()
         {
             // The hint stays hidden until more than 30 days after this moment.
             hideTime = DateTime.Now; //If the user cancels, hide for 30 days.
@@ -29,7 +29,7 @@ namespace ElneTro.ViewModels
         {
             IsBusy = true;
 
-            ToastConfig mToast = new ToastConfig("Click the deals for more information!")
+            ToastConfig toast = new ToastConfig("Click the deals for more information!")
             {
                 BackgroundColor = System.Drawing.Color.WhiteSmoke,
                 Duration = TimeSpan.FromSeconds(2.0),
@@ -39,7 +39,7 @@ namespace ElneTro.ViewModels
                 {
                     Text = "Hide",
                     TextColor = System.Drawing.Color.Red,
-                    Action = HideStuff,
+                    Action = HideHint,
                 }
             };
 
@@ -49,7 +49,7 @@ namespace ElneTro.ViewModels
                 // passed since Hide.
                 if ((DateTime.Now - hideTime).TotalDays > 30)
                 {
-                    UserDialogs.Instance.Toast(mToast);
+                    UserDialogs.Instance.Toast(toast);
                 }
             }
         }
