@@ -69,10 +69,9 @@ namespace ElneTro.Views
         private void CarIconTapped(object sender, EventArgs e)
         {
             
-            AboutDetailViewModel viewmodel = BindingContext as AboutDetailViewModel;
-            string[] temp = viewmodel.Location.Split(',');
-            Xamarin.Essentials.Location loc = new Xamarin.Essentials.Location(Convert.ToDouble(temp[0], CultureInfo.InvariantCulture), Convert.ToDouble(temp[1], CultureInfo.InvariantCulture));
-            NavigateTo(viewmodel.Name, loc);
+            string[] coords = _viewModel.Location.Split(',');
+            Xamarin.Essentials.Location loc = new Xamarin.Essentials.Location(Convert.ToDouble(coords[0], CultureInfo.InvariantCulture), Convert.ToDouble(coords[1], CultureInfo.InvariantCulture));
+            NavigateTo(_viewModel.Name, loc);
         }
         private async void GoBack(object sender, EventArgs e)
         {

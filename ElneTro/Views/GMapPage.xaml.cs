@@ -12,7 +12,7 @@ namespace ElneTro.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class GMapPage : ContentPage
     {
-        GMapViewModel vm;
+        GMapViewModel _viewModel;
 
         public GMapPage()
         {
@@ -20,8 +20,8 @@ namespace ElneTro.Views
 
             // BindingContext is created by the XAML during InitializeComponent, so this cast only
             // works after that call; mapView is also only set there.
-            vm = BindingContext as GMapViewModel;
-            vm.Map = mapView;
+            _viewModel = BindingContext as GMapViewModel;
+            _viewModel.Map = mapView;
 
             mapView.MyLocationEnabled = true;
             mapView.IsTrafficEnabled = true;
@@ -74,7 +74,7 @@ namespace ElneTro.Views
         {
             base.OnAppearing();
             // The view model is told when the page appears again, not only on first creation.
-            vm.OnAppearing();
+            _viewModel.OnAppearing();
         }
     }
 }

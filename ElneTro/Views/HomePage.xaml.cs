@@ -42,13 +42,13 @@ namespace ElneTro.Views
             try
             {
                 if (!Plugin.StoreReview.CrossStoreReview.IsSupported) return;
-                var result1 = DateTime.Compare(DateTime.Now, Settings.NextReviewDate);
-                var result2 = DateTime.Compare(DateTime.Now, Settings.FirstRunDate.AddDays(5));
+                var pastNextReview = DateTime.Compare(DateTime.Now, Settings.NextReviewDate);
+                var pastFirstRunWait = DateTime.Compare(DateTime.Now, Settings.FirstRunDate.AddDays(5));
                 // Prompts only after more than five launches, once the next review date has
                 // passed, at least five days after first run, fewer than three times in total, and
                 // when the first feed item has an Apple ID. If the feed is empty, the resulting
                 // exception is caught and no prompt is shown.
-                if((Settings.LaunchNumTimes > 5) && result1 > 0 && result2 > 0 && Settings.ReviewAsked < 3 && !string.IsNullOrEmpty(_viewModel.RemoteDataStore.GetAsync(true).Result.FirstOrDefault().AppAppleID))
+                if((Settings.LaunchNumTimes > 5) && pastNextReview > 0 && pastFirstRunWait > 0 && Settings.ReviewAsked < 3 && !string.IsNullOrEmpty(_viewModel.RemoteDataStore.GetAsync(true).Result.FirstOrDefault().AppAppleID))
                 {
                     bool response = await DisplayAlert("Rate this app", "If you enjoy using this app, would you mind taking a momemt to rate it? It won't take more than a minute. Thank you for your support!", "Rate Now", "No, Thanks");
 

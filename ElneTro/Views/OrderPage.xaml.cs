@@ -337,7 +337,7 @@ namespace ElneTro.Views
                                 }
 
                                 //Get the locations
-                                Xamarin.Essentials.Location location1 = new Xamarin.Essentials.Location(Convert.ToDouble(currLoc[0].Replace("Latitude: ", ""), CultureInfo.InvariantCulture), Convert.ToDouble(currLoc[1].Replace("Longitude: ", ""), CultureInfo.InvariantCulture));
+                                Xamarin.Essentials.Location myLocation = new Xamarin.Essentials.Location(Convert.ToDouble(currLoc[0].Replace("Latitude: ", ""), CultureInfo.InvariantCulture), Convert.ToDouble(currLoc[1].Replace("Longitude: ", ""), CultureInfo.InvariantCulture));
 
                                 string combinedLongLat = loc.Location;
                                 if (string.IsNullOrEmpty(combinedLongLat))
@@ -346,14 +346,14 @@ namespace ElneTro.Views
                                 }
                                 // loc.Location is read as "lat,long" with no labels, latitude
                                 // first, unlike the labelled format of Settings.Location.
-                                string[] m_GPS = combinedLongLat.Split(',');
-                                if (m_GPS.Length == 0)
+                                string[] storeCoords = combinedLongLat.Split(',');
+                                if (storeCoords.Length == 0)
                                 {
                                     throw new Exception("mgps is 0");
                                 }
-                                Xamarin.Essentials.Location location2 = new Xamarin.Essentials.Location(Convert.ToDouble(m_GPS[0], CultureInfo.InvariantCulture), Convert.ToDouble(m_GPS[1], CultureInfo.InvariantCulture));
+                                Xamarin.Essentials.Location storeLocation = new Xamarin.Essentials.Location(Convert.ToDouble(storeCoords[0], CultureInfo.InvariantCulture), Convert.ToDouble(storeCoords[1], CultureInfo.InvariantCulture));
 
-                                double distance = Xamarin.Essentials.Location.CalculateDistance(location1, location2, DistanceUnits.Miles);
+                                double distance = Xamarin.Essentials.Location.CalculateDistance(myLocation, storeLocation, DistanceUnits.Miles);
 
                                 // Dine-in is chosen only when the device is within 1 mile of the
                                 // store, inclusive; 1.0 miles still gets "?dine_in&fromApp", 1.01
@@ -446,14 +446,14 @@ namespace ElneTro.Views
 
             //Make sure our order page isn't in prev/cache state
             hasInjected = false;
-            InjectStuff();
+            InjectCartCss();
         }
         private void orderWebView_Navigating(object sender, WebNavigatingEventArgs e)
         {
             _viewModel.IsBusy = true;
         }
 
-        private void InjectStuff()
+        private void InjectCartCss()
         {
             //Timer + isRunning flag
             bool isRunning = false;
