@@ -1,6 +1,6 @@
 using System;
-using System.Diagnostics;
 using Xamarin.Forms;
+using ElneTro.Services;
 using ElneTro.ViewModels;
 
 namespace ElneTro.Views
@@ -42,8 +42,7 @@ namespace ElneTro.Views
                 var answer = await DisplayAlert("Alert!", "Do you really want to exit?", "Yes", "No");
                 if (answer == true)
                 {
-                    Process.GetCurrentProcess().CloseMainWindow();
-                    Process.GetCurrentProcess().Close();
+                    DependencyService.Get<IDeviceSpecificService>()?.CloseApp();
                 }
             });
             return true;

@@ -30,6 +30,11 @@ namespace ElneTro.Tests
                 Assert.Equal(new[] { "96DUR-ATL", "96DUR-HOU", "96DUR-AUS", "96DUR-BZN" }, Phone.OnMain(() => vm.LocationInfo.Select(l => l.Id).ToArray()));
                 Phone.RunOnMain(() => AppRun.Invoke(page, "OpenMapView"));
                 run.Shows<GMapPage>();
+                Phone.Back();
+                run.Shows<AboutPage>();
+                run.Answer = (text, buttons) => text == "Alert!: Do you really want to exit?" ? "Yes" : null;
+                Phone.Back();
+                Assert.True(run.WaitFor(() => Phone.App == null), "the app did not end");
             }
         }
 
