@@ -26,6 +26,7 @@ namespace ElneTro.Tests
         public static readonly Location Atlanta = new Location(33.7841379, -84.375303);
 
         static readonly StringWriter output = new StringWriter();
+        static readonly TextWriter console = TextWriter.Synchronized(output);
         static readonly StandInServer server = StartServer();
         static readonly RequestStarts started = new RequestStarts();
         readonly int requestsBefore;
@@ -66,7 +67,11 @@ namespace ElneTro.Tests
                 startedBefore = started.Paths.Count;
             }
 
-            outputBefore = output.GetStringBuilder().Length;
+            lock (console)
+            {
+                outputBefore = output.GetStringBuilder().Length;
+            }
+
             if (start)
             {
                 Start();
@@ -120,7 +125,7 @@ namespace ElneTro.Tests
         {
             get
             {
-                lock (output)
+                lock (console)
                 {
                     return output.ToString().Substring(outputBefore);
                 }
@@ -242,7 +247,7 @@ namespace ElneTro.Tests
 
         static StandInServer StartServer()
         {
-            Console.SetOut(TextWriter.Synchronized(output));
+            Console.SetOut(console);
             var s = new StandInServer();
             s.Start();
             return s;
